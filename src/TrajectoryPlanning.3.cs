@@ -150,8 +150,7 @@ namespace Garretor.Motion.TrajectoryPlannings
         public static ErrorCode Set_Axis_Limit(int stationID,Axis axis, double max_pos, double min_pos)
         {
             StationParam stationParam;
-            // A station is created here only when the ID is new. An existing ID returns
-            // StationIDNotExist and its limits stay unchanged.
+            // A new ID creates the station; a known one gets the limit set and stored back.
             if (!Stations_Param.TryGetValue(stationID, out stationParam))
             {
                 StationParam temp = new StationParam();
@@ -162,7 +161,9 @@ namespace Garretor.Motion.TrajectoryPlannings
 
             else
             {
-                return ErrorCode.StationIDNotExist;
+                stationParam.axisLimit.SetAxisMin(axis, min_pos);
+                stationParam.axisLimit.SetAxisMax(axis, max_pos);
+                Stations_Param[stationID] = stationParam;
             }
             return ErrorCode.Success;
         }
@@ -732,6 +733,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             }
             else if (type == MachineType._4Axis)
             {
+                Dir = input.rotationDirection;
                 var motionData_C = ConvertToXYZC(outputMotionData.ToArray(), input.ToolLengthAndStartAngle,
                     outputMotionDataVel, input.RotateAxisConnectWith);
                 output.motionData = FeedratePlanning4Axis(_Temp, count_temp, motionData_C, input.velParam.startVel);

@@ -659,7 +659,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 motor2[i + 8] = motor[i];
             }
             //由电机运动位置和标定出来的17个参数得到期望点（零位下由镜批靠定引起的姿态变化系数），拟合其空间平面
-            XYZABC XsExpect = Xs2X0_Lcoef(motor2, Lcoef17);
+            XYZABC[] XsExpect = Xs2X0_Lcoef(motor2, Lcoef17);
             XYZABC Xalt = Xs2X0_Lcoef(AxisAltimeter, Lcoef17);
             // dis is the negated distance from the altimeter point to the plane fitted through the
             // expected points. It becomes the Z of T78.

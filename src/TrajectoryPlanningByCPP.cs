@@ -4,7 +4,6 @@ using System.Runtime;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Security.Cryptography;
-using OpenCvSharp;
 
 namespace Garretor.Motion.TrajectoryPlannings {
     public static class TrajectoryPlanningByCPP {
@@ -14,20 +13,20 @@ namespace Garretor.Motion.TrajectoryPlannings {
             double[] point,
             double[] deta_t,
             int num1,
-            ref double[] coordinates,
+            double[] coordinates,
             out int numInterpPoints,
             double[] v_a,
             double[] w_alpha,
             ref double length,
             ref double time,
             int num2,
-            ref double[] dis_v_time,
+            double[] dis_v_time,
             int numTime,
             int numDis,
             double[] timeSet,
             double[] disSet,
-            out double[] pointTimeSet,
-            out double[] pointDisSet);
+            double[] pointTimeSet,
+            double[] pointDisSet);
         //10. 空间圆弧曲线插补
         [DllImport("TrajectoryPlanning.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         private static extern int GetCircle(int numPoint,
@@ -35,20 +34,20 @@ namespace Garretor.Motion.TrajectoryPlannings {
            int numCir,
             double[] deta_t,
             int num1,
-            ref double[] coordinates,
+            double[] coordinates,
             out int numInterpPoints,
             ref double length,
             ref double time,
             double[] v_a,
             double[] w_alpha,
             int num2,
-            ref double[] dis_v_time,
+            double[] dis_v_time,
             int numTime,
             int numDis,
             double[] timeSet,
             double[] disSet,
-            out double[] pointTimeSet,
-            out double[] pointDisSet);
+            double[] pointTimeSet,
+            double[] pointDisSet);
         //11. 空间螺旋线曲线插补
         [DllImport("TrajectoryPlanning.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         private static extern int GetHelix(int numPoint,
@@ -58,20 +57,20 @@ namespace Garretor.Motion.TrajectoryPlannings {
           int rotationDirection,
            double[] deta_t,
            int num1,
-           ref double[] coordinates,
+           double[] coordinates,
            out int numInterpPoints,
               double[] v_a,
             double[] w_alpha,
            ref double length,
            ref double time,
            int num2,
-            ref double[] dis_v_time,
+            double[] dis_v_time,
             int numTime,
             int numDis,
             double[] timeSet,
             double[] disSet,
-            out double[] pointTimeSet,
-            out double[] pointDisSet);
+            double[] pointTimeSet,
+            double[] pointDisSet);
         //12. 空间渐开线曲线插补
         [DllImport("TrajectoryPlanning.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         private static extern int GetEvolvent(int numPoint,
@@ -80,7 +79,7 @@ namespace Garretor.Motion.TrajectoryPlannings {
            int numCir,
            double[] deta_t,
            int num1,
-           ref double[] coordinates,
+           double[] coordinates,
            out int numInterpPoints,
            ref double length,
            ref double time,
@@ -88,13 +87,13 @@ namespace Garretor.Motion.TrajectoryPlannings {
               double[] v_a,
             double[] w_alpha,
             int num2,
-            ref double[] dis_v_time,
+            double[] dis_v_time,
             int numTime,
             int numDis,
             double[] timeSet,
             double[] disSet,
-            out double[] pointTimeSet,
-            out double[] pointDisSet);
+            double[] pointTimeSet,
+            double[] pointDisSet);
         //13. 样条曲线插补
         [DllImport("TrajectoryPlanning.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         private static extern int GetSpline(int numPoint,
@@ -102,20 +101,20 @@ namespace Garretor.Motion.TrajectoryPlannings {
           int numDivisions,
           double deta_deg,
           int num1,
-          ref double[] coordinates,
+          double[] coordinates,
           out int numInterpPoints,
            ref double length,
            ref double time,
               double[] v_a,
             double[] w_alpha,
             int num2,
-            ref double[] dis_v_time,
+            double[] dis_v_time,
             int numTime,
             int numDis,
             double[] timeSet,
             double[] disSet,
-            out double[] pointTimeSet,
-            out double[] pointDisSet);
+            double[] pointTimeSet,
+            double[] pointDisSet);
         //拟合圆 
         [DllImport("TrajectoryPlanning.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         private static extern int GetFittingCircle(int numPoint,
@@ -143,6 +142,8 @@ namespace Garretor.Motion.TrajectoryPlannings {
         /// Packs the input into the flat arrays the native routine expects and unpacks the per-time
         /// and per-distance poses into Output; returns 1 on success and 0 otherwise. Results are
         /// appended, so reusing an OutputOfTra across calls accumulates entries in both lists.
+        /// The native side fills Output.coordinates and Output.dis_v_time in place, so the caller
+        /// must allocate them with at least num1 and num2 elements.
         /// </summary>
         public static int StraightLine(InputParamOfStraightLine Input, OutputOfTra Output) {
             // The two spacings are passed as one array in the order length step, then angle step.
@@ -160,11 +161,11 @@ namespace Garretor.Motion.TrajectoryPlannings {
             // leaves PointTimeSet and PointDisSet untouched and the method returns 0, though
             // coordinates, length and time may already have been written.
             if (GetStraightLine(Input.NumPoint, Input.point, deta,
-                Input.num1, ref Output.coordinates, out Output.numInterpPoints,
+                Input.num1, Output.coordinates, out Output.numInterpPoints,
                 v_a, w_alpha, ref Output.length,
-                ref Output.time, Input.num2, ref Output.dis_v_time,
+                ref Output.time, Input.num2, Output.dis_v_time,
                 Input.numTime, Input.numDis, Input.timeSet, Input.disSet,
-                out pointTimeSet, out pointDisSet) == 1) {
+                pointTimeSet, pointDisSet) == 1) {
                 // Record i starts at offset 10 * i; for i = 2 the pose is read from 20 to 25 and
                 // the neighbour data from 26 to 29.
                 for(int i=0;i<Input.numTime;i++) {
@@ -210,11 +211,11 @@ namespace Garretor.Motion.TrajectoryPlannings {
             // Argument order differs between the native routines, so each call must follow its own
             // declaration rather than a neighbouring one.
             if (GetCircle(Input.NumPoint, Input.point, Input.numCir, deta,
-                Input.num1, ref Output.coordinates, out Output.numInterpPoints,
+                Input.num1, Output.coordinates, out Output.numInterpPoints,
                 ref Output.length, ref Output.time,v_a, w_alpha,
-                 Input.num2, ref Output.dis_v_time,
+                 Input.num2, Output.dis_v_time,
                 Input.numTime, Input.numDis, Input.timeSet, Input.disSet,
-                out pointTimeSet, out pointDisSet) == 1) {
+                pointTimeSet, pointDisSet) == 1) {
                 for (int i = 0; i < Input.numTime; i++) {
                     double[] positionAndPosture = new double[6];
                     PointTimeOrDisSet temp = new PointTimeOrDisSet(positionAndPosture);
@@ -256,11 +257,11 @@ namespace Garretor.Motion.TrajectoryPlannings {
             // In GetHelix rotationDirection precedes deta, whereas GetEvolvent takes it after
             // time, so the two calls cannot share an argument list.
             if (GetHelix(Input.NumPoint, Input.point, Input.center, Input.numCir, Input.rotationDirection, deta,
-                Input.num1, ref Output.coordinates, out Output.numInterpPoints,
+                Input.num1, Output.coordinates, out Output.numInterpPoints,
                 v_a, w_alpha, ref Output.length,
-                ref Output.time,  Input.num2, ref Output.dis_v_time,
+                ref Output.time,  Input.num2, Output.dis_v_time,
                 Input.numTime, Input.numDis, Input.timeSet, Input.disSet,
-                out pointTimeSet, out pointDisSet) == 1) {
+                pointTimeSet, pointDisSet) == 1) {
                 for (int i = 0; i < Input.numTime; i++) {
                     double[] positionAndPosture = new double[6];
                     PointTimeOrDisSet temp = new PointTimeOrDisSet(positionAndPosture);
@@ -300,12 +301,12 @@ namespace Garretor.Motion.TrajectoryPlannings {
             double[] pointTimeSet = new double[10 * Input.numTime];
             double[] pointDisSet = new double[10 * Input.numDis];
             if (GetEvolvent(Input.NumPoint, Input.point, Input.center, Input.numCir, deta,
-                Input.num1, ref Output.coordinates, out Output.numInterpPoints,
+                Input.num1, Output.coordinates, out Output.numInterpPoints,
                  ref Output.length,
                 ref Output.time, Input.rotationDirection, v_a, w_alpha,
-                Input.num2, ref Output.dis_v_time,
+                Input.num2, Output.dis_v_time,
                 Input.numTime, Input.numDis, Input.timeSet, Input.disSet,
-                out pointTimeSet, out pointDisSet) == 1) {
+                pointTimeSet, pointDisSet) == 1) {
                 for (int i = 0; i < Input.numTime; i++) {
                     double[] positionAndPosture = new double[6];
                     PointTimeOrDisSet temp = new PointTimeOrDisSet(positionAndPosture);
@@ -344,11 +345,11 @@ namespace Garretor.Motion.TrajectoryPlannings {
             double[] pointTimeSet = new double[10 * Input.numTime];
             double[] pointDisSet = new double[10 * Input.numDis];
             if (GetSpline(Input.NumPoint, Input.point, Input.numDivisions, Input.deta_deg,
-                Input.num1, ref Output.coordinates, out Output.numInterpPoints,
+                Input.num1, Output.coordinates, out Output.numInterpPoints,
                 ref Output.length, ref Output.time, v_a, w_alpha,
-                Input.num2, ref Output.dis_v_time,
+                Input.num2, Output.dis_v_time,
                 Input.numTime, Input.numDis, Input.timeSet, Input.disSet,
-                out pointTimeSet, out pointDisSet) == 1) {
+                pointTimeSet, pointDisSet) == 1) {
                 for (int i = 0; i < Input.numTime; i++) {
                     double[] positionAndPosture = new double[6];
                     PointTimeOrDisSet temp = new PointTimeOrDisSet(positionAndPosture);
@@ -378,7 +379,7 @@ namespace Garretor.Motion.TrajectoryPlannings {
             return 0;
         }
         /// <summary>
-        /// Unlike the other wrappers, this one passes coordinates, dis_v_time, both pose buffers
+        /// Like the other wrappers, this one passes coordinates, dis_v_time, both pose buffers
         /// and motionData as plain arrays the native side fills in place, so Output.coordinates and
         /// Output.dis_v_time must already be allocated with at least num1 and num2 elements.
         /// </summary>

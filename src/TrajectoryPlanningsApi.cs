@@ -267,7 +267,7 @@ namespace Garretor.Motion.TrajectoryPlannings
     /// </summary>
     public class InputParamForHelix : InputParamForCircle
     {
-        public XYZ normal;                //單位法向量
+        public TrajectoryPlanning.XYZ normal;                //單位法向量
         public InputParamForHelix() { }
     }
     /// <summary>
