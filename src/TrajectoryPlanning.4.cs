@@ -440,8 +440,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                 p = r1 * 2 * Math.PI;
                 d = h * 2 * Math.PI;
                 t0 = 0;
-                t1 = turn + 2 * Math.PI;
-                l = GetLengthOfArchimedesHelix(p, d, turn + 2 * Math.PI);
+                t1 = turn;
+                l = GetLengthOfArchimedesHelix(p, d, turn);
             }
             else
             {

@@ -139,8 +139,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                     radialPerTurn = a * 2 * Math.PI;
                     risePerTurn = dz * 2 * Math.PI;
                     Sa = 0;
-                    Sb = PI2 + Math.PI * 2;
-                    Lb = GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, PI2 + Math.PI * 2);
+                    Sb = PI2;
+                    Lb = GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, PI2);
                 }
                 else
                 {

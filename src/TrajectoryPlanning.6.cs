@@ -515,15 +515,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                 }
                 else
                 {
-                    // LengthBetween2Points gives a squared length here, since the square root is
-                    // taken two lines below.
                     Double length5Axis = LengthBetween2Points(motionData[i], motionData[i - 1],6);
                     double timeInterval = dvt[i].time - dvt[i - 1].time;
                     // A near-zero time step would make the velocity blow up, so the previous
                     // interval is reused instead. The initial fallback is 0.01.
                     if (timeInterval < 0.00001)
                         timeInterval = timeNeed;
-                    length5Axis = Math.Sqrt(length5Axis);
                     motionData[i].velocityOf_5Axis = length5Axis / timeInterval;
                     timeNeed = timeInterval;
                 }
