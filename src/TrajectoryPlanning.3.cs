@@ -802,7 +802,8 @@ namespace Garretor.Motion.TrajectoryPlannings
             ErrorCode returnVal = Trapezoidal(ref _Temp, default, input.angVelParam, _Temp1.lengthBetweenPoints, _Temp1.length, _Temp1.indexOfEnd - _Temp1.indexOfStart);
             if (returnVal != ErrorCode.Success)
                 return returnVal;
-            CalculateControlPoints(ref input.controlPointsInput, _Temp, 0, output.time);
+            CalculateControlPoints(ref input.controlPointsInput, _Temp, 0, _Temp.Last().time);
+            output.controlPoints = input.controlPointsInput;
             returnVal = ConvertToMotionData(input.stationID, motionData, output.motionData, input.baseValue);
             if (returnVal != ErrorCode.Success)
                 return returnVal;

@@ -531,8 +531,8 @@ namespace Garretor.Motion.TrajectoryPlannings
 
         /// <summary>
         /// A straight move from the first key point to the last. The XYZ position is interpolated
-        /// linearly, and orientation comes from quaternion interpolation between keyPoints[0] and
-        /// keyPoints[1]. At least two key points are required.
+        /// linearly, and orientation comes from quaternion interpolation between the first and the
+        /// last key point. At least two key points are required.
         /// </summary>
         static ErrorCode StraightTrajectoryOf5Axis(InputParam input, ref OutputParam output)
         {
@@ -561,7 +561,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             List<XYZABC> tool5AxisPoint = new List<XYZABC>();
             XYZABC[] motionData;
             double TempTangentDir1;
-            PositionIntplFor5AxisWithQuaternion(keyPoints[0], keyPoints[1], input.deta_deg, out TempTangentDir1, out motionData, numOfInterpPoints);
+            PositionIntplFor5AxisWithQuaternion(keyPoints[0], keyPoints[keyPointsNum - 1], input.deta_deg, out TempTangentDir1, out motionData, numOfInterpPoints);
             for (int i = 0; i <= (motionData.Length - 1); i++)
                 tool5AxisPoint.Add(motionData[i] + startPoint + ((1 / (double)numOfInterpPoints) * i * surPoint));
             for (int i = 0; i < motionData.Length; i++)		//修改对应区间之间的长度为 input.deta

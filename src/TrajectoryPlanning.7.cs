@@ -186,7 +186,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             for (int i = 0; i < numOfPoints; i++)
                 keyPoints[i].C %= 360.0;
             XYZABC pk1 = keyPoints[0];
-            XYZABC pkm = keyPoints[m - 1];
+            XYZABC pkm = keyPoints[numOfPoints - 1];
             int index = 0;
             for (int i = 0; i < numOfPoints; i++)
             {
@@ -247,7 +247,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             Vector<double> kAxis = VectorCross(X2 - X1, X3 - X1, 3).Normalize(2);
             Vector<double> jAxis = VectorCross(kAxis, iAxis, 3);
             Matrix<double> XYZ_to_iajak = MatrixBuilder.DenseOfColumnVectors(new Vector<double>[] { iAxis, jAxis, kAxis });
-            XYZABC[] p = input.keyPoints.ToArray();
+            XYZABC[] p = input.keyPoints.Where((k, i) => !isRepeat[i]).ToArray();
             int[] indexOfTransitionPoint = new int[m];
             double totalRotationAngle = 0;
             double deta_newRotationAngle = input.deta / R;

@@ -78,8 +78,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                 rEnd = Math.Abs(rGrowth) * 2 * Math.PI;
                 hStart = zStart * 2 * Math.PI;
                 thetaStart = 0;
-                thetaEnd = theta + 2 * Math.PI * (input.numOfTurns - 1);
-                transform_move_dis_6d_xy = GetLengthOfArchimedesHelix(rEnd, hStart, theta + 2 * Math.PI * (input.numOfTurns - 1));
+                thetaEnd = theta;
+                transform_move_dis_6d_xy = GetLengthOfArchimedesHelix(rEnd, hStart, theta);
                 #endregion
             }
             else
