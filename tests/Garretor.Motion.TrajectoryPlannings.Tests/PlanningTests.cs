@@ -116,6 +116,18 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
         }
 
         [Fact]
+        public void Helix_WithTurns_WindsFullCirclesAtTheEndRadiusAndHeight()
+        {
+            P start = new P(6, 2, 0), end = new P(1, 12, 5);
+            Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out var once, i => i.center = new XY(1, 2), start, end);
+            Assert.Equal(ErrorCode.Success, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out var o, i => { i.center = new XY(1, 2); i.numOfTurns = 2; }, start, end));
+            var turns = o.motionData.Skip(once.motionData.Count).ToList();
+            Assert.InRange(turns.Count, (int)Math.Floor(2 * Math.PI * 10 * 2 / 0.5) - 1, (int)Math.Floor(2 * Math.PI * 10 * 2 / 0.5) + 2);
+            Assert.All(turns.Take(turns.Count - 1), p => { Assert.Equal(10, Radius(p, 1, 2), 9); Assert.Equal(5, p.Z, 9); });
+            Assert.Equal(0.5, Dist(turns[1], turns[2]), 3);
+        }
+
+        [Fact]
         public void Helix_FromOneKeyPointAwayFromTheCentre_IsAFullCircle()
         {
             Assert.Equal(ErrorCode.Success, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out var o, i => i.center = new XY(0, 0), new P(5, 0, 1), new P(5, 0, 1)));
