@@ -35,7 +35,6 @@ namespace Garretor.Motion.TrajectoryPlannings
             Lcoef17ParamSave = MatrixBuilder.Dense(12, 12);
             Lcoef28ParamSave = MatrixBuilder.Dense(12, 12);
             InverseAxis = new XYZABC(1, 1, 1, -1, 1, -1, 0);
-            Dir = RotationDirection.Clockwise;
         }
 
         /// <summary>
@@ -110,7 +109,7 @@ namespace Garretor.Motion.TrajectoryPlannings
         /// </summary>
         private static double LengthBetween2Points(XYZ p1, XYZ p2)
         {
-            return (p1 - p2).Norm(2);
+            return p1.Distance(p2);
         }
         /// <summary>
         /// Distance over the first n coordinates: 3 for XYZ, 6 for XYZABC.
@@ -133,12 +132,15 @@ namespace Garretor.Motion.TrajectoryPlannings
         }
         private static int FindRepeatNeighbor<T>(T[] points, ref bool[] delete, Func<T, T, bool> equals)
         {
-            int kept = 0;
+            int kept = 0, last = -1;
             for (int i = 0; i < points.Length; i++)
             {
-                delete[i] = kept > 0 && equals(points[i], points[Array.LastIndexOf(delete, false, i - 1)]);
+                delete[i] = last >= 0 && equals(points[i], points[last]);
                 if (!delete[i])
+                {
+                    last = i;
                     kept++;
+                }
             }
             return kept;
         }
