@@ -91,7 +91,7 @@ public partial class TrajectoryPlanning
                     trajectoryPoints.Add(posIpl5axis[m - indexOfNum[0]]);
                 }
                 disVelTimes = new DisVelTime[posIpl5axis.Length];
-                if (dvt.Count != 0) Pre = disVelTimes.Last();
+                if (dvt.Count != 0) Pre = dvt.Last();
                 if (RtcpDVT(length, posIpl5axis.Length, flag1, ref getDVTpara, input.deta_deg, ref disVelTimes, Pre, input.velParam!) == 1)
                     foreach (var dvt1 in disVelTimes) dvt.Add(dvt1);
                 indexOfNum[0] += indexOfNum[k];
@@ -140,10 +140,12 @@ public partial class TrajectoryPlanning
                 else
                 {
                     disVelTimes = new DisVelTime[1];
-                    if (dvt.Count != 0) Pre = disVelTimes.Last();
+                    if (dvt.Count != 0) Pre = dvt.Last();
                     // The block gathered before this segment is planned with the angular velocity
                     // parameters, then a new block starts at indexOfEnd.
-                    Trapezoidal(ref disVelTimes, Pre, input.angVelParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+                    var error2 = Trapezoidal(ref disVelTimes, Pre, input.angVelParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+                    if (error2 != ErrorCode.Success)
+                        return error2;
                     for (int i2 = 1; i2 < getDVTpara.indexOfEnd - (getDVTpara.indexOfStart + 1); i2++) disVelTimes[i2].dis = disVelTimes[i2 - 1].dis;
                     foreach (var dvt1 in disVelTimes) dvt.Add(dvt1);
                     getDVTpara = new(getDVTpara.indexOfEnd, getDVTpara.indexOfEnd + 1, 0);
@@ -172,7 +174,9 @@ public partial class TrajectoryPlanning
             getDVTpara.lengthBetweenPoints.Add(input.deta_deg / 180 * Math.PI);
             getDVTpara.Modify(1, getDVTpara.lengthBetweenPoints.Last());
             if (dvt.Count != 0) Pre = dvt.Last();
-            Trapezoidal(ref disVelTimes, Pre, input.angVelParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+            var error1 = Trapezoidal(ref disVelTimes, Pre, input.angVelParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+            if (error1 != ErrorCode.Success)
+                return error1;
         }
         else
         {

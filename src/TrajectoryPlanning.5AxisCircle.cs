@@ -24,7 +24,7 @@ public partial class TrajectoryPlanning
         if (endOfUniq == 2) return StraightTrajectoryOf5Axis(input, ref output);
         XYZABC[] trajPoint = input.keyPoints!.ToArray();
         for (int j = 0; j < numP; j++) trajPoint[j].C %= 360;
-        XYZABC A = trajPoint[0], C = trajPoint[endOfUniq - 1];
+        XYZABC A = trajPoint[0], C = trajPoint[numP - 1];
         int flag = 0;
         // Takes the first three non-repeated positions in input order as A1, B1 and C1.
         for (int i = 0; i < numP; i++)
@@ -133,6 +133,8 @@ public partial class TrajectoryPlanning
         // Orientation is sampled with the same count as the arc points, so the two pair up by
         // index.
         var error = PositionIntplFor5AxisWithQuaternion(A, C, input.deta_deg, out var length, out var posIpl5axis, indexOfNum[0]);
+        if (error != ErrorCode.Success)
+            return error;
         List<XYZABC> XYZABC_trajPoint = new();
         for (int i = 0; i < posIpl5axis.Length; i++)
             XYZABC_trajPoint.Add(new XYZABC(trajectoryPoints[i].X, trajectoryPoints[i].Y, trajectoryPoints[i].Z, posIpl5axis[i].A, posIpl5axis[i].B, posIpl5axis[i].C, 0));
@@ -150,7 +152,7 @@ public partial class TrajectoryPlanning
         {
             if (A.C - XYZABC_trajPoint.Last().C > 300)
                 XYZABC_trajPoint.Add(A + new XYZABC(0, 0, 0, 0, 0, -360, 0));
-            else if (trajPoint[trajPoint.Length - 1].C - XYZABC_trajPoint.Last().C < -300)
+            else if (A.C - XYZABC_trajPoint.Last().C < -300)
                 XYZABC_trajPoint.Add(A + new XYZABC(0, 0, 0, 0, 0, 360, 0));
             else XYZABC_trajPoint.Add(A);
         }

@@ -33,6 +33,8 @@ public partial class TrajectoryPlanning
         pointsLine.RemoveAt(pointsLine.Count - 1);
         // Orientation is sampled once per fitted point so both pair by index.
         var error = PositionIntplFor5AxisWithQuaternion(keyPoints[0], keyPoints[endOfUniq - 1], input.deta_deg, out var length, out var posIpl5axis, pointsLine.Count);
+        if (error != ErrorCode.Success)
+            return error;
         List<XYZABC> XYZABC_trajPoint = new();
         for (int j = 0; j < posIpl5axis.Length; j++)
         {
