@@ -608,7 +608,13 @@ namespace Garretor.Motion.TrajectoryPlannings
                 if ((input.keyPoints[0].ToXYZ() - new XYZ(input.center.X, input.center.Y, input.keyPoints[0].Z)).Norm(2)
                     < MathHelper.epsilon) //點到中心距離小於極限值時無法構成螺旋
                     return ErrorCode.NotEnoughPoints;
-                // Two points are declared valid here so the count check below passes.
+                // Two points are declared valid here so the count check below passes; a single
+                // key point is taken as both start and end.
+                if (input.keyPoints.Count == 1)
+                {
+                    input.keyPoints = new List<XYZABC> { input.keyPoints[0], input.keyPoints[0] };
+                    delete = new bool[2];
+                }
                 numOfValidMotionData = 2;
                 delete[0] = false;
                 delete[1] = false;

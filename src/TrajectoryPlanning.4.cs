@@ -372,8 +372,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             bool isStraight;//是螺旋线
             var rotateMatrix = MatrixBuilder.Dense(3, 3);
             // When the start and end coincide, the path is one or more full circles in the start's
-            // Z plane around Center. Because of the decrement followed by +1, numOfTurns 0 and 1
-            // both give one turn, and 3 gives three.
+            // Z plane around Center: one, and numOfTurns more.
             if (GetDistance(startPoint, endPoint) < MathHelper.epsilon)
             {
                 center[2] = startPoint[2];
@@ -383,7 +382,6 @@ namespace Garretor.Motion.TrajectoryPlannings
                 var y0 = VectorCross(z0, x0, 3).Normalize(2);
                 // Clockwise flips the second axis, which reverses the travel direction.
                 if (rotationDirection == RotationDirection.Clockwise) y0 = VectorCross(x0, z0, 3).Normalize(2);
-                if (numOfTurns > 0) numOfTurns--;
                 // For example, r 10, one turn and delta 1 give floor(62.8) + 1 = 63 points. The
                 // last point falls 0.8 short of closing the circle.
                 int num = (int)Math.Floor((2 * Math.PI) * (numOfTurns + 1) * r / delta) + 1;

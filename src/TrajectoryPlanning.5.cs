@@ -51,14 +51,9 @@ namespace Garretor.Motion.TrajectoryPlannings
                     vRadialAxis = VectorCross(vPolarAxis, vConstZ, 3).Normalize(2);
                 }
 
-                // The first turn is already counted by the "+ 1" in the sample count below, so one
-                // requested extra turn is dropped here to avoid winding one turn too many.
-                if (numOfTurns > 0)
-                    numOfTurns--;
-
-                // Sample count for the closed case: arc length of (numOfTurns + 1) full circles
-                // divided by delta, plus one for the start point. Example: alpha = 10, delta = 1,
-                // one turn gives floor(62.83) + 1 = 63 points.
+                // Sample count for the closed case: arc length of the first circle and the
+                // numOfTurns extra ones divided by delta, plus one for the start point. Example:
+                // alpha = 10, delta = 1, no extra turn gives floor(62.83) + 1 = 63 points.
                 int num = (int)Math.Floor(2 * Math.PI * (numOfTurns + 1) * alpha / delta) + 1;
 
                 //计算每条边在z轴方向长度及速度

@@ -134,6 +134,16 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             Assert.Equal((int)Math.Floor(2 * Math.PI * 5 / 0.5) + 1, o.motionData.Count);
             Assert.All(o.motionData, p => Assert.Equal(5, Radius(p, 0, 0), 9));
             Assert.All(o.motionData, p => Assert.Equal(1, p.Z, 9));
+            // A single key point gives the same circle.
+            Assert.Equal(ErrorCode.Success, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out var one, i => i.center = new XY(0, 0), new P(5, 0, 1)));
+            Assert.Equal(o.motionData.Count, one.motionData.Count);
+            Assert.All(one.motionData, p => Assert.Equal(5, Radius(p, 0, 0), 9));
+            // Each extra turn adds a full circle.
+            foreach (var curve in new[] { PathIntplCurveType.Helix, PathIntplCurveType.Evolvent })
+            {
+                Plan(MachineType._3Axis, curve, 0.5, out var turns, i => { i.center = new XY(0, 0); i.numOfTurns = 1; }, new P(5, 0, 1), new P(5, 0, 1));
+                Assert.Equal((int)Math.Floor(2 * Math.PI * 5 * 2 / 0.5) + 1, turns.motionData.Count);
+            }
         }
 
         [Fact]
