@@ -658,9 +658,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                     motionData[2].Y - motionData[1].Y, motionData[2].Z - motionData[1].Z });
                         // When the three points are collinear, as judged by a cross product under
                         // 1e-5, no circle exists and a straight line from the first point to the
-                        // third is used.
+                        // third is used; a third point back on the first leaves no line.
                         if (VectorCross(v1, v2, 3).Norm(2) < 1e-5)
-                            GetStraightCurve(new XYZ[] { motionData[0], motionData[2] }, input.deta, outputMotionData, outputMotionDataVel);
+                        {
+                            if (GetStraightCurve(new XYZ[] { motionData[0], motionData[2] }, input.deta, outputMotionData, outputMotionDataVel) != 1)
+                                return ErrorCode.NotEnoughPoints;
+                        }
                         else
                         {
                             GetCircleCurve(motionData, numOfValidMotionData, input.deta, outputMotionData, 0, outputMotionDataVel);
@@ -705,6 +708,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             }
             catch
             {
+                return ErrorCode.ParameterSettingsInvalid;
             }
             #endregion calling modules
 

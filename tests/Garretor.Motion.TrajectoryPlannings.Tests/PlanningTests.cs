@@ -241,6 +241,9 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             Assert.Equal(ErrorCode.ParameterSettingsInvalid, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, i => i.deta = 0, new P(0, 0, 0), new P(1, 0, 0)));
             Assert.Equal(ErrorCode.NotEnoughPoints, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, null, new P(1, 1, 1), new P(1, 1, 1)));
             Assert.Equal(ErrorCode.NotEnoughPoints, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out _, i => i.center = new XY(1, 1), new P(1, 1, 1), new P(1, 1, 1)));
+            // No key point: the spline fails; a third point back on the first: no line.
+            Assert.Equal(ErrorCode.ParameterSettingsInvalid, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, null));
+            Assert.Equal(ErrorCode.NotEnoughPoints, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, null, new P(0, 0, 0), new P(10, 0, 0), new P(0, 0, 0)));
         }
     }
 }
