@@ -434,6 +434,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                 if (actualEnd[1] < 0) angle = 2 * Math.PI - angle;
                 y = VectorBuilder.DenseOfArray(new double[] { Math.Cos(angle), Math.Sin(angle), 0 });
                 z = VectorBuilder.DenseOfArray(new double[] { -Math.Sin(angle), Math.Cos(angle), 0 });
+                if (rotationDirection == RotationDirection.Clockwise)
+                    z *= -1;
                 x = VectorBuilder.DenseOfArray(new double[] { 0, 0, 1 });
                 p = r1 * 2 * Math.PI;
                 d = h * 2 * Math.PI;

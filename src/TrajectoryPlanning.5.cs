@@ -129,6 +129,8 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                     v1 = VectorBuilder.DenseOfArray(new double[3] { Math.Cos(alpha), Math.Sin(alpha), 0 });
                     v2 = VectorBuilder.DenseOfArray(new double[3] { -Math.Sin(alpha), Math.Cos(alpha), 0 });
+                    if (rotationDirection == RotationDirection.Clockwise)
+                        v2 *= -1;
                     v3 = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
 
                     radialPerTurn = a * 2 * Math.PI;

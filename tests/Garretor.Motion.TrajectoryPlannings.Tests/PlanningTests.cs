@@ -153,6 +153,13 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             Assert.Equal(ErrorCode.Success, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out var o, i => i.center = new XY(0, 0), new P(0, 0, 0), end));
             AssertPath(o, new P(0, 0, 0), end, 0.5, 1e-4);
             Assert.All(o.motionData, p => Assert.True(Radius(p, 0, 0) <= 8 + 1e-6));
+            // Out to radius 4, the first half turn, the spiral lies on the side it turns to.
+            foreach (var curve in new[] { PathIntplCurveType.Helix, PathIntplCurveType.Evolvent })
+                foreach (var d in new[] { Dir.Clockwise, Dir.CounterClockwise })
+                {
+                    Plan(MachineType._3Axis, curve, 0.5, out var s, i => { i.center = new XY(0, 0); i.rotationDirection = d; }, new P(0, 0, 0), new P(8, 0, 0));
+                    Assert.All(s.motionData.Where(p => Radius(p, 0, 0) is > 0.1 and < 4), p => Assert.Equal(d == Dir.CounterClockwise ? 1 : -1, Math.Sign(p.Y)));
+                }
         }
 
         [Fact]
