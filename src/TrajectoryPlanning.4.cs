@@ -34,7 +34,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             //求圆心
             #region 求圆心
 
-            if (normal.Norm(2) == vectorAB.Norm(2) * vectorBC.Norm(2)) center = (pointA + pointC) / 2;
+            if (VectorCross(vectorAB, vectorBC, 3).Norm(2) == vectorAB.Norm(2) * vectorBC.Norm(2)) center = (pointA + pointC) / 2;
             else if (VectorCross(vectorAB, vectorAC, 3).Norm(2) == vectorAB.Norm(2) * vectorAC.Norm(2))
                 center = (pointB + pointC) / 2;
             else if (VectorCross(vectorBC, vectorAC, 3).Norm(2) == vectorBC.Norm(2) * vectorAC.Norm(2))
@@ -101,10 +101,11 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // joint can lie closer than deta to it.
                 wt += angle;
             }
-            // With isFull 0 the arc ends at C. Otherwise it closes back to A. This closing point
-            // gets no tangent entry, so output holds one more element than tangentDir.
+            // With isFull 0 the arc ends at the last input point. Otherwise it closes back to A.
+            // This closing point gets no tangent entry, so output holds one more element than
+            // tangentDir.
             if (isFull == 0)
-                output.Add(new XYZ(pointC));
+                output.Add(points[numOfPoints - 1]);
             else
                 output.Add(new XYZ(pointA));
             return 1;
