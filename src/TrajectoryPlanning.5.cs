@@ -381,7 +381,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             double theta = Math.Acos((voa * vob) / (voa.Norm(2) * vob.Norm(2)));
             // Involute parameter offset at which the curve from the base radius reaches the outer
             // radius |vob|.
-            double deltaTheta = Math.Acos(radius / vob.Norm(2));
+            double deltaTheta = Math.Sqrt(Math.Pow(vob.Norm(2) / radius, 2) - 1);
 
             //控制螺线旋转方向，根据叉乘向量Z值定坐标轴正负
             if (((int)rotationDirection < 0) && (voaxvob[2] < 0))
@@ -468,7 +468,6 @@ namespace Garretor.Motion.TrajectoryPlannings
                 Vector<double> vS = alpha * Math.Cos(1) * vob + alpha * Math.Sin(1) * v;
                 Vector<double> vE = alpha * Math.Cos(2) * vob + alpha * Math.Sin(2) * v;
 
-                deta *= alpha;
                 numOfCircle = (int)Math.Floor(2 * numOfTurns * Math.PI * alpha / deta);
                 List<XYZ> circleOutput = new List<XYZ>();
                 XYZ[] circleInput = new XYZ[3] {
