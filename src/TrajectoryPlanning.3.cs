@@ -608,7 +608,13 @@ namespace Garretor.Motion.TrajectoryPlannings
                 if ((input.keyPoints[0].ToXYZ() - new XYZ(input.center.X, input.center.Y, input.keyPoints[0].Z)).Norm(2)
                     < MathHelper.epsilon) //點到中心距離小於極限值時無法構成螺旋
                     return ErrorCode.NotEnoughPoints;
-                // Two points are declared valid here so the count check below passes.
+                // Two points are declared valid here so the count check below passes; a single
+                // key point is taken as both start and end.
+                if (input.keyPoints.Count == 1)
+                {
+                    input.keyPoints = new List<XYZABC> { input.keyPoints[0], input.keyPoints[0] };
+                    delete = new bool[2];
+                }
                 numOfValidMotionData = 2;
                 delete[0] = false;
                 delete[1] = false;
@@ -652,9 +658,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                     motionData[2].Y - motionData[1].Y, motionData[2].Z - motionData[1].Z });
                         // When the three points are collinear, as judged by a cross product under
                         // 1e-5, no circle exists and a straight line from the first point to the
-                        // third is used.
+                        // third is used; a third point back on the first leaves no line.
                         if (VectorCross(v1, v2, 3).Norm(2) < 1e-5)
-                            GetStraightCurve(new XYZ[] { motionData[0], motionData[2] }, input.deta, outputMotionData, outputMotionDataVel);
+                        {
+                            if (GetStraightCurve(new XYZ[] { motionData[0], motionData[2] }, input.deta, outputMotionData, outputMotionDataVel) != 1)
+                                return ErrorCode.NotEnoughPoints;
+                        }
                         else
                         {
                             GetCircleCurve(motionData, numOfValidMotionData, input.deta, outputMotionData, 0, outputMotionDataVel);
@@ -699,6 +708,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             }
             catch
             {
+                return ErrorCode.ParameterSettingsInvalid;
             }
             #endregion calling modules
 

@@ -34,7 +34,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             //求圆心
             #region 求圆心
 
-            if (normal.Norm(2) == vectorAB.Norm(2) * vectorBC.Norm(2)) center = (pointA + pointC) / 2;
+            if (VectorCross(vectorAB, vectorBC, 3).Norm(2) == vectorAB.Norm(2) * vectorBC.Norm(2)) center = (pointA + pointC) / 2;
             else if (VectorCross(vectorAB, vectorAC, 3).Norm(2) == vectorAB.Norm(2) * vectorAC.Norm(2))
                 center = (pointB + pointC) / 2;
             else if (VectorCross(vectorBC, vectorAC, 3).Norm(2) == vectorBC.Norm(2) * vectorAC.Norm(2))
@@ -101,10 +101,11 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // joint can lie closer than deta to it.
                 wt += angle;
             }
-            // With isFull 0 the arc ends at C. Otherwise it closes back to A. This closing point
-            // gets no tangent entry, so output holds one more element than tangentDir.
+            // With isFull 0 the arc ends at the last input point. Otherwise it closes back to A.
+            // This closing point gets no tangent entry, so output holds one more element than
+            // tangentDir.
             if (isFull == 0)
-                output.Add(new XYZ(pointC));
+                output.Add(points[numOfPoints - 1]);
             else
                 output.Add(new XYZ(pointA));
             return 1;
@@ -372,8 +373,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             bool isStraight;//是螺旋线
             var rotateMatrix = MatrixBuilder.Dense(3, 3);
             // When the start and end coincide, the path is one or more full circles in the start's
-            // Z plane around Center. Because of the decrement followed by +1, numOfTurns 0 and 1
-            // both give one turn, and 3 gives three.
+            // Z plane around Center: one, and numOfTurns more.
             if (GetDistance(startPoint, endPoint) < MathHelper.epsilon)
             {
                 center[2] = startPoint[2];
@@ -383,7 +383,6 @@ namespace Garretor.Motion.TrajectoryPlannings
                 var y0 = VectorCross(z0, x0, 3).Normalize(2);
                 // Clockwise flips the second axis, which reverses the travel direction.
                 if (rotationDirection == RotationDirection.Clockwise) y0 = VectorCross(x0, z0, 3).Normalize(2);
-                if (numOfTurns > 0) numOfTurns--;
                 // For example, r 10, one turn and delta 1 give floor(62.8) + 1 = 63 points. The
                 // last point falls 0.8 short of closing the circle.
                 int num = (int)Math.Floor((2 * Math.PI) * (numOfTurns + 1) * r / delta) + 1;
@@ -436,6 +435,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                 if (actualEnd[1] < 0) angle = 2 * Math.PI - angle;
                 y = VectorBuilder.DenseOfArray(new double[] { Math.Cos(angle), Math.Sin(angle), 0 });
                 z = VectorBuilder.DenseOfArray(new double[] { -Math.Sin(angle), Math.Cos(angle), 0 });
+                if (rotationDirection == RotationDirection.Clockwise)
+                    z *= -1;
                 x = VectorBuilder.DenseOfArray(new double[] { 0, 0, 1 });
                 p = r1 * 2 * Math.PI;
                 d = h * 2 * Math.PI;

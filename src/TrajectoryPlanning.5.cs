@@ -51,14 +51,9 @@ namespace Garretor.Motion.TrajectoryPlannings
                     vRadialAxis = VectorCross(vPolarAxis, vConstZ, 3).Normalize(2);
                 }
 
-                // The first turn is already counted by the "+ 1" in the sample count below, so one
-                // requested extra turn is dropped here to avoid winding one turn too many.
-                if (numOfTurns > 0)
-                    numOfTurns--;
-
-                // Sample count for the closed case: arc length of (numOfTurns + 1) full circles
-                // divided by delta, plus one for the start point. Example: alpha = 10, delta = 1,
-                // one turn gives floor(62.83) + 1 = 63 points.
+                // Sample count for the closed case: arc length of the first circle and the
+                // numOfTurns extra ones divided by delta, plus one for the start point. Example:
+                // alpha = 10, delta = 1, no extra turn gives floor(62.83) + 1 = 63 points.
                 int num = (int)Math.Floor(2 * Math.PI * (numOfTurns + 1) * alpha / delta) + 1;
 
                 //计算每条边在z轴方向长度及速度
@@ -134,6 +129,8 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                     v1 = VectorBuilder.DenseOfArray(new double[3] { Math.Cos(alpha), Math.Sin(alpha), 0 });
                     v2 = VectorBuilder.DenseOfArray(new double[3] { -Math.Sin(alpha), Math.Cos(alpha), 0 });
+                    if (rotationDirection == RotationDirection.Clockwise)
+                        v2 *= -1;
                     v3 = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
 
                     radialPerTurn = a * 2 * Math.PI;
@@ -384,7 +381,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             double theta = Math.Acos((voa * vob) / (voa.Norm(2) * vob.Norm(2)));
             // Involute parameter offset at which the curve from the base radius reaches the outer
             // radius |vob|.
-            double deltaTheta = Math.Acos(radius / vob.Norm(2));
+            double deltaTheta = Math.Sqrt(Math.Pow(vob.Norm(2) / radius, 2) - 1);
 
             //控制螺线旋转方向，根据叉乘向量Z值定坐标轴正负
             if (((int)rotationDirection < 0) && (voaxvob[2] < 0))
@@ -471,7 +468,6 @@ namespace Garretor.Motion.TrajectoryPlannings
                 Vector<double> vS = alpha * Math.Cos(1) * vob + alpha * Math.Sin(1) * v;
                 Vector<double> vE = alpha * Math.Cos(2) * vob + alpha * Math.Sin(2) * v;
 
-                deta *= alpha;
                 numOfCircle = (int)Math.Floor(2 * numOfTurns * Math.PI * alpha / deta);
                 List<XYZ> circleOutput = new List<XYZ>();
                 XYZ[] circleInput = new XYZ[3] {

@@ -134,6 +134,16 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             Assert.Equal((int)Math.Floor(2 * Math.PI * 5 / 0.5) + 1, o.motionData.Count);
             Assert.All(o.motionData, p => Assert.Equal(5, Radius(p, 0, 0), 9));
             Assert.All(o.motionData, p => Assert.Equal(1, p.Z, 9));
+            // A single key point gives the same circle.
+            Assert.Equal(ErrorCode.Success, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out var one, i => i.center = new XY(0, 0), new P(5, 0, 1)));
+            Assert.Equal(o.motionData.Count, one.motionData.Count);
+            Assert.All(one.motionData, p => Assert.Equal(5, Radius(p, 0, 0), 9));
+            // Each extra turn adds a full circle.
+            foreach (var curve in new[] { PathIntplCurveType.Helix, PathIntplCurveType.Evolvent })
+            {
+                Plan(MachineType._3Axis, curve, 0.5, out var turns, i => { i.center = new XY(0, 0); i.numOfTurns = 1; }, new P(5, 0, 1), new P(5, 0, 1));
+                Assert.Equal((int)Math.Floor(2 * Math.PI * 5 * 2 / 0.5) + 1, turns.motionData.Count);
+            }
         }
 
         [Fact]
@@ -143,6 +153,13 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             Assert.Equal(ErrorCode.Success, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out var o, i => i.center = new XY(0, 0), new P(0, 0, 0), end));
             AssertPath(o, new P(0, 0, 0), end, 0.5, 1e-4);
             Assert.All(o.motionData, p => Assert.True(Radius(p, 0, 0) <= 8 + 1e-6));
+            // Out to radius 4, the first half turn, the spiral lies on the side it turns to.
+            foreach (var curve in new[] { PathIntplCurveType.Helix, PathIntplCurveType.Evolvent })
+                foreach (var d in new[] { Dir.Clockwise, Dir.CounterClockwise })
+                {
+                    Plan(MachineType._3Axis, curve, 0.5, out var s, i => { i.center = new XY(0, 0); i.rotationDirection = d; }, new P(0, 0, 0), new P(8, 0, 0));
+                    Assert.All(s.motionData.Where(p => Radius(p, 0, 0) is > 0.1 and < 4), p => Assert.Equal(d == Dir.CounterClockwise ? 1 : -1, Math.Sign(p.Y)));
+                }
         }
 
         [Fact]
@@ -231,6 +248,9 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             Assert.Equal(ErrorCode.ParameterSettingsInvalid, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, i => i.deta = 0, new P(0, 0, 0), new P(1, 0, 0)));
             Assert.Equal(ErrorCode.NotEnoughPoints, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, null, new P(1, 1, 1), new P(1, 1, 1)));
             Assert.Equal(ErrorCode.NotEnoughPoints, Plan(MachineType._3Axis, PathIntplCurveType.Helix, 0.5, out _, i => i.center = new XY(1, 1), new P(1, 1, 1), new P(1, 1, 1)));
+            // No key point: the spline fails; a third point back on the first: no line.
+            Assert.Equal(ErrorCode.ParameterSettingsInvalid, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, null));
+            Assert.Equal(ErrorCode.NotEnoughPoints, Plan(MachineType._3Axis, PathIntplCurveType.PathIntpl, 0.5, out _, null, new P(0, 0, 0), new P(10, 0, 0), new P(0, 0, 0)));
         }
     }
 }
