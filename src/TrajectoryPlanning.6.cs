@@ -552,9 +552,9 @@ namespace Garretor.Motion.TrajectoryPlannings
             double dist = (endPoint - startPoint).Norm(2);
             // For example, dist 10.3 and deta 0.5 give 20 steps. surPoint is then the 10.0 that
             // those steps cover. The 0.3 remainder becomes the final segment added after the loop.
-            // A dist shorter than deta gives 0 steps, and the scaling below then divides by zero.
-            int numOfInterpPoints = (int)Math.Floor(dist / input.deta);
-            XYZABC surPoint = (double)numOfInterpPoints * input.deta * ((endPoint - startPoint) / dist);
+            // A dist shorter than deta still takes one step, the start point, and no travel.
+            int numOfInterpPoints = Math.Max((int)Math.Floor(dist / input.deta), 1);
+            XYZABC surPoint = dist < input.deta ? new XYZABC() : (double)numOfInterpPoints * input.deta * ((endPoint - startPoint) / dist);
             GetDVTpara TempDVT = new GetDVTpara(0, 0, 0);
             DisVelTime DVT = new DisVelTime();
             DisVelTime[] TotalDVT = new DisVelTime[1];

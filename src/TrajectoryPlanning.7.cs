@@ -72,7 +72,14 @@ namespace Garretor.Motion.TrajectoryPlannings
                 double[,] Ptemp;
                 // Segment num uses four control points; at the first and last segment the end
                 // point is doubled so the curve still passes through pPoints[0] and pPoints[n-1].
-                if (num == 0)
+                // A step that only turns the tool keeps its position: all four points are the same
+                // and num, which counts the position segments, does not advance.
+                if (isRepeat[k])
+                {
+                    Ptemp = new double[,] {
+                        { pt.X,pt.Y,pt.Z}, { pt.X,pt.Y,pt.Z}, { pt.X,pt.Y,pt.Z}, { pt.X,pt.Y,pt.Z} };
+                }
+                else if (num == 0)
                 {
                     Ptemp = new double[,]{
                                 { pPoints[0].X,pPoints[0].Y,pPoints[0].Z},
@@ -127,7 +134,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                     getDVTpara.lengthBetweenPoints.Add(input.deta);
                 getDVTpara.Modify(indexOfTransitionPoint[k], length);
                 indexOfTransitionPoint[0] += indexOfTransitionPoint[k];
-                num++;
+                if (!isRepeat[k])
+                    num++;
             }
             // The C wrap of the final key point is re-added here: a jump of more than 300 degrees
             // from the last interpolated C is taken as a wrap, so the end point is shifted by one

@@ -66,11 +66,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                 rGrowth = Math.Sqrt((Math.Pow(arch_end[0], 2) + Math.Pow(arch_end[1], 2)) / Math.Pow(theta, 2));
                 zStart = arch_end[2] / theta;
                 // Acos only returns 0..π, so a negative Y mirrors the angle to 2π − angle,
-                // covering the full circle. The local X axis then points toward the end.
+                // covering the full circle. The local X axis then points toward the end, and the
+                // local Y axis makes a clockwise frame, as in the branch below.
                 var sita2 = Math.Acos(arch_end[0] / Math.Sqrt(Math.Pow(arch_end[0], 2) + Math.Pow(arch_end[1], 2)));
                 if (arch_end[1] < 0) { sita2 = 2 * Math.PI - Math.Acos(arch_end[0] / Math.Sqrt(Math.Pow(arch_end[0], 2) + Math.Pow(arch_end[1], 2))); }
                 coordX = VectorBuilder.DenseOfArray(new double[] { Math.Cos(sita2), Math.Sin(sita2), 0 });
-                coordY = VectorBuilder.DenseOfArray(new double[] { -Math.Sin(sita2), Math.Cos(sita2), 0 });
+                coordY = VectorBuilder.DenseOfArray(new double[] { Math.Sin(sita2), -Math.Cos(sita2), 0 });
                 coordN = VectorBuilder.DenseOfArray(new double[] { 0, 0, 1 });
 
                 // rEnd and hStart are the radius and height gained per full turn, the form that

@@ -213,6 +213,8 @@ public class StationTests
     [InlineData(186, "evolvent", MachineType._5AxisBC, 1)]
     [InlineData(187, "evolvent from the centre", MachineType._5AxisAC, 2)]
     [InlineData(188, "fitting", MachineType._5AxisBC, 0)]
+    [InlineData(189, "spline turning in place", MachineType._5AxisAC, 0)]
+    [InlineData(190, "line shorter than the step", MachineType._5AxisBC, 0)]
     public void FiveAxisPlans(int id, string kind, MachineType type, int turns)
     {
         Register(id);
@@ -222,6 +224,8 @@ public class StationTests
             "line" => Input(PathIntplCurveType.PathIntpl, K0, K0, K1),
             "circle" => Input(PathIntplCurveType.PathIntpl, K0, K0, K1, K2),
             "spline" => Input(PathIntplCurveType.PathIntpl, K0, K1, K2, K3),
+            "spline turning in place" => Input(PathIntplCurveType.PathIntpl, K0, K1, K1 with { B = 24 }, K2, K3),
+            "line shorter than the step" => Input(PathIntplCurveType.PathIntpl, K0, K0 with { B = 11 }, K0 with { B = 12 }, K0 with { X = 10.5, B = 13 }),
             "helix" => Input(PathIntplCurveType.Helix, K0, K1 with { Z = 5 }),
             "evolvent" => Input(PathIntplCurveType.Evolvent, K0, K1 with { Y = 20 }),
             "evolvent from the centre" => Input(PathIntplCurveType.Evolvent, K0 with { X = 0 }, K1 with { Y = 20 }),
@@ -255,8 +259,16 @@ public class StationTests
                 break;
             case "circle": case "fitting": Assert.All(poses, p => Assert.Equal(10, R(p), 4)); break;
             case "helix": Assert.All(poses, p => Assert.Equal(10, R(p), 4)); break;
-            case "spline": Assert.Contains(poses, p => (p.ToXYZ() - K2.ToXYZ()).Norm(2) < 1e-4); break;
-            default: for (int i = 1; i < poses.Count; i++) Assert.InRange(R(poses[i]), R(poses[i - 1]) - 1e-9, 20 + 1e-9); break;
+            case "spline": case "spline turning in place": Assert.Contains(poses, p => (p.ToXYZ() - K2.ToXYZ()).Norm(2) < 1e-4); break;
+            case "line shorter than the step": Assert.Equal(0.5, output.length, 6); break;
+            // The evolvents grow outwards and turn clockwise, the default direction.
+            default:
+                for (int i = 1; i < poses.Count; i++)
+                {
+                    Assert.InRange(R(poses[i]), R(poses[i - 1]) - 1e-9, 20 + 1e-9);
+                    Assert.True(poses[i - 1].X * poses[i].Y - poses[i - 1].Y * poses[i].X <= 1e-9, $"turn {i}");
+                }
+                break;
         }
         var last = keys[^1];
         if (kind == "helix") NearXYZ(last, poses[^1], input.deta);
