@@ -295,7 +295,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                 offset_positionStart = offset_positionStart.Normalize(2);
                 offset_positionEnd = offset_positionEnd.Normalize(2);
 
-                normal = VectorCross(offset_positionStart, offset_positionEnd, 6);
+                // A spiral grown from the center has no start direction; its frame normal is used.
+                normal = error_cylindric ? coordN : VectorCross(offset_positionStart, offset_positionEnd, 6);
                 normal = normal.Normalize(2);
 
                 positionOfOrigin = VectorCross(offset_positionEnd, normal, 6);
@@ -336,28 +337,31 @@ namespace Garretor.Motion.TrajectoryPlannings
                                                         newPos[4] + offset_point1[4],
                                                         newPos[5] + offset_point1[5], 0));
 
-                    positionOfFormer = VectorBuilder.DenseOfArray(new double[]{ newPos[0] - center[0],
-                                                                                newPos[1] - center[1],
-                                                                                newPos[2] - center[2]});
+                    // newPos is already measured from the circle's center.
+                    positionOfFormer = VectorBuilder.DenseOfArray(new double[]{ newPos[0],
+                                                                                newPos[1],
+                                                                                newPos[2]});
                     // Segment length = angle between successive radius vectors × radius.
                     lengthOfComponent.lengthBetweenPoints.Add((Math.Acos(positionStartBetween2subket * positionOfFormer /
                         positionStartBetween2subket.Norm(2) / positionOfFormer.Norm(2))) * rPositionEnd);
-                    positionStartBetween2subket = VectorBuilder.DenseOfArray(new double[] { newPos[0] - center[0],
-                                                                                        newPos[1] - center[1],
-                                                                                        newPos[2] - center[2] });
+                    positionStartBetween2subket = VectorBuilder.DenseOfArray(new double[] { newPos[0],
+                                                                                        newPos[1],
+                                                                                        newPos[2] });
                 }
                 // Ends the path on the spiral end point again after the circle.
                 keyPoints_new_out.Add(lastKeyPoint); //將最後一個keypoint放回去
-                lengthOfComponent.Modify(calcu_point_num + 1, 2 * Math.PI * rPositionEnd * input.numOfTurns);
+                lengthOfComponent.Modify(calcu_point_num + 1, 2 * Math.PI * rPositionEnd);
 
                 positionCount += calcu_point_num + 1;
 
                 // Starts from the last planned entry so distance, speed and time continue from the
                 // spiral.
-                Trapezoidal(ref disVelTimesOfComponent, disVelTimeList.Last(), input.velParam,
+                status = Trapezoidal(ref disVelTimesOfComponent, disVelTimeList.Last(), input.velParam,
                             lengthOfComponent.lengthBetweenPoints,
                             lengthOfComponent.length,
                             lengthOfComponent.indexOfEnd - lengthOfComponent.indexOfStart);
+                if (status != ErrorCode.Success)
+                    return status;
 
                 foreach (var item in disVelTimesOfComponent)
                     disVelTimeList.Add(item);

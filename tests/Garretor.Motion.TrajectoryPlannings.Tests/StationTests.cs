@@ -277,6 +277,30 @@ public class StationTests
     }
 
     [Fact]
+    public void FiveAxisClosedEvolvent_AddsOneCircleAtTheEndRadius()
+    {
+        // From a start off the centre (5, 5) and from the centre itself; the end lies 20 from it.
+        foreach (var (id, start) in new[] { (191, new XYZABC(15, 5, 0, 0, 10, 20)), (192, new XYZABC(5, 5, 0, 0, 10, 20)) })
+        {
+            Register(id);
+            var outputs = new[] { PathIntplCurveType.Evolvent, PathIntplCurveType.Evolvent_Close }.Select(t =>
+            {
+                var input = Input(t, start, new XYZABC(5, 25, 0, 0, 20, 40));
+                input.center = new TrajectoryPlanning.XY(5, 5);
+                var output = new OutputParam();
+                Assert.Equal(ErrorCode.Success, RobotTrajectoryPlanningFunc(id, input, output, MachineType._5AxisAC));
+                return output;
+            }).ToArray();
+            int spiral = outputs[0].motionData.Count - 1;
+            var circle = outputs[1].motionData.Skip(spiral).Take(outputs[1].motionData.Count - spiral - 1).Select(a => ToPose(id, a)).ToList();
+            Assert.All(circle, p => Assert.Equal(20, Math.Sqrt((p.X - 5) * (p.X - 5) + (p.Y - 5) * (p.Y - 5)), 4));
+            Assert.Equal((int)Math.Floor(2 * Math.PI * 20) + 1, circle.Count);
+            // The circle's whole steps replace the spiral's last step, which is 1 to 2 long.
+            Assert.InRange(outputs[1].length - outputs[0].length, 2 * Math.PI * 20 - 3, 2 * Math.PI * 20 - 1);
+        }
+    }
+
+    [Fact]
     public void FiveAxisPlans_RefuseOutOfLimitsAndUnknownStations()
     {
         Register(201);
