@@ -475,7 +475,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                         calcul_keyPoints.Add(pt[j] + sp);
                     angDvt = new DisVelTime[pt.Length];
                     if (disVelTimeList.Count != 0)
-                        angVel = angDvt.Last();
+                        angVel = disVelTimeList.Last();
 
                     //速度規劃
                     if (RtcpDVT(angleOfSegment, pt.Length, lastSegmentIsVelocityChange, ref angularDis, input.deta_deg, ref angDvt, angVel, input.velParam) == 1)
@@ -511,11 +511,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                         // segment is planned with the angular limits.
                         angDvt = new DisVelTime[1];
                         if (disVelTimeList.Count != 0)
-                            angVel = angDvt.Last();
+                            angVel = disVelTimeList.Last();
                         Trapezoidal(ref angDvt, angVel, input.angVelParam,
                         angularDis.lengthBetweenPoints, angularDis.length, angularDis.indexOfEnd - angularDis.indexOfStart);
                         // Inside that range the distance is held flat, so only rotation advances.
-                        for (var j = angularDis.indexOfStart + 1; j < angularDis.indexOfEnd; j++)
+                        // angDvt holds only that range, so its own index starts at 0.
+                        for (var j = 1; j < angDvt.Length; j++)
                             angDvt[j].dis = angDvt[j - 1].dis;
                         foreach (DisVelTime j in angDvt)
                             disVelTimeList.Add(j);
@@ -552,7 +553,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 angularDis.Modify(1, angularDis.lengthBetweenPoints.Last());
 
                 if (disVelTimeList.Count != 0)
-                    angVel = angDvt.Last();
+                    angVel = disVelTimeList.Last();
                 Trapezoidal(ref angDvt, angVel, input.angVelParam,
                 angularDis.lengthBetweenPoints, angularDis.length, angularDis.indexOfEnd - angularDis.indexOfStart);
             }
@@ -565,7 +566,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                                                                        calcul_keyPoints[postCount - 2], 3));
                 angularDis.Modify(1, angularDis.lengthBetweenPoints.Last());
                 if (disVelTimeList.Count != 0)
-                    angVel = angDvt.Last();
+                    angVel = disVelTimeList.Last();
 
                 Trapezoidal(ref angDvt, angVel, input.velParam,
                             angularDis.lengthBetweenPoints, angularDis.length,
