@@ -42,19 +42,19 @@ namespace Garretor.Motion.TrajectoryPlannings
                     A[i - 1, 1] = 2 * (startPoint.Y - points[i].Y);
                     A[i - 1, 2] = 2 * (startPoint.Z - points[i].Z);
                     b[i - 1] = Math.Pow(startPoint.X, 2) + Math.Pow(startPoint.Y, 2) + Math.Pow(startPoint.Z, 2) - (Math.Pow(points[i].X, 2) + Math.Pow(points[i].Y, 2) + Math.Pow(points[i].Z, 2));
-                    // These terms divide by startPoint.X, so this branch needs a start point off
-                    // the X = 0 plane.
-                    C[0, 0] += Math.Pow(-points[i].X * startPoint.Y / startPoint.X + points[i].Y, 2);
-                    C[0, 1] += (-points[i].X * startPoint.Y / startPoint.X + points[i].Y) * (1 - points[i].X / startPoint.X);
-                    C[1, 0] += (-points[i].X * startPoint.Y / startPoint.X + points[i].Y) * (1 - points[i].X / startPoint.X);
-                    C[1, 1] += Math.Pow(1 - points[i].X / startPoint.X, 2);
-                    d[0] += (points[i].Z - points[i].X * startPoint.Z / startPoint.X) * (points[i].Y - points[i].X * startPoint.Y / startPoint.X);
-                    d[1] += (points[i].Z - points[i].X * startPoint.Z / startPoint.X) * (1 - points[i].X / startPoint.X);
+                    // The plane through the start point, measured from it: each point gives
+                    // nx * dx + ny * dy = dz for the normal (nx, ny, -1).
+                    C[0, 0] += Math.Pow(points[i].X - startPoint.X, 2);
+                    C[0, 1] += (points[i].X - startPoint.X) * (points[i].Y - startPoint.Y);
+                    C[1, 0] += (points[i].X - startPoint.X) * (points[i].Y - startPoint.Y);
+                    C[1, 1] += Math.Pow(points[i].Y - startPoint.Y, 2);
+                    d[0] += (points[i].Z - startPoint.Z) * (points[i].X - startPoint.X);
+                    d[1] += (points[i].Z - startPoint.Z) * (points[i].Y - startPoint.Y);
                 }
 
-                // Normal-equation least squares. It needs A^T A to be invertible, so the interior
-                // points must not be coplanar with the start point.
-                Vector<double> X = (A.Transpose() * A).Inverse() * A.Transpose() * b;
+                // Points on one circle are coplanar with the start point, so A has rank 2 and the
+                // sphere centre is any point on the circle's axis; the pseudo-inverse takes one.
+                Vector<double> X = A.PseudoInverse() * b;
                 c2 = X[0];
                 c1 = X[1];
                 a1 = X[2];
@@ -71,7 +71,7 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                 // Rebuilds the plane normal with its last component fixed at -1, then normalizes
                 // it. This only works if the true normal is not perpendicular to the Z axis.
-                Solution = VectorBuilder.DenseOfArray(new double[] { (-Solution[0] * startPoint.Y + startPoint.Z - Solution[1]) / startPoint.X, Solution[0], -1f });
+                Solution = VectorBuilder.DenseOfArray(new double[] { Solution[0], Solution[1], -1f });
 
                 Solution = Solution.Normalize(2);
             }
