@@ -66,11 +66,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                 rGrowth = Math.Sqrt((Math.Pow(arch_end[0], 2) + Math.Pow(arch_end[1], 2)) / Math.Pow(theta, 2));
                 zStart = arch_end[2] / theta;
                 // Acos only returns 0..π, so a negative Y mirrors the angle to 2π − angle,
-                // covering the full circle. The local X axis then points toward the end.
+                // covering the full circle. The local X axis then points toward the end, and the
+                // local Y axis makes a clockwise frame, as in the branch below.
                 var sita2 = Math.Acos(arch_end[0] / Math.Sqrt(Math.Pow(arch_end[0], 2) + Math.Pow(arch_end[1], 2)));
                 if (arch_end[1] < 0) { sita2 = 2 * Math.PI - Math.Acos(arch_end[0] / Math.Sqrt(Math.Pow(arch_end[0], 2) + Math.Pow(arch_end[1], 2))); }
                 coordX = VectorBuilder.DenseOfArray(new double[] { Math.Cos(sita2), Math.Sin(sita2), 0 });
-                coordY = VectorBuilder.DenseOfArray(new double[] { -Math.Sin(sita2), Math.Cos(sita2), 0 });
+                coordY = VectorBuilder.DenseOfArray(new double[] { Math.Sin(sita2), -Math.Cos(sita2), 0 });
                 coordN = VectorBuilder.DenseOfArray(new double[] { 0, 0, 1 });
 
                 // rEnd and hStart are the radius and height gained per full turn, the form that
@@ -294,7 +295,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                 offset_positionStart = offset_positionStart.Normalize(2);
                 offset_positionEnd = offset_positionEnd.Normalize(2);
 
-                normal = VectorCross(offset_positionStart, offset_positionEnd, 6);
+                // A spiral grown from the center has no start direction; its frame normal is used.
+                normal = error_cylindric ? coordN : VectorCross(offset_positionStart, offset_positionEnd, 6);
                 normal = normal.Normalize(2);
 
                 positionOfOrigin = VectorCross(offset_positionEnd, normal, 6);
@@ -335,28 +337,31 @@ namespace Garretor.Motion.TrajectoryPlannings
                                                         newPos[4] + offset_point1[4],
                                                         newPos[5] + offset_point1[5], 0));
 
-                    positionOfFormer = VectorBuilder.DenseOfArray(new double[]{ newPos[0] - center[0],
-                                                                                newPos[1] - center[1],
-                                                                                newPos[2] - center[2]});
+                    // newPos is already measured from the circle's center.
+                    positionOfFormer = VectorBuilder.DenseOfArray(new double[]{ newPos[0],
+                                                                                newPos[1],
+                                                                                newPos[2]});
                     // Segment length = angle between successive radius vectors × radius.
                     lengthOfComponent.lengthBetweenPoints.Add((Math.Acos(positionStartBetween2subket * positionOfFormer /
                         positionStartBetween2subket.Norm(2) / positionOfFormer.Norm(2))) * rPositionEnd);
-                    positionStartBetween2subket = VectorBuilder.DenseOfArray(new double[] { newPos[0] - center[0],
-                                                                                        newPos[1] - center[1],
-                                                                                        newPos[2] - center[2] });
+                    positionStartBetween2subket = VectorBuilder.DenseOfArray(new double[] { newPos[0],
+                                                                                        newPos[1],
+                                                                                        newPos[2] });
                 }
                 // Ends the path on the spiral end point again after the circle.
                 keyPoints_new_out.Add(lastKeyPoint); //將最後一個keypoint放回去
-                lengthOfComponent.Modify(calcu_point_num + 1, 2 * Math.PI * rPositionEnd * input.numOfTurns);
+                lengthOfComponent.Modify(calcu_point_num + 1, 2 * Math.PI * rPositionEnd);
 
                 positionCount += calcu_point_num + 1;
 
                 // Starts from the last planned entry so distance, speed and time continue from the
                 // spiral.
-                Trapezoidal(ref disVelTimesOfComponent, disVelTimeList.Last(), input.velParam,
+                status = Trapezoidal(ref disVelTimesOfComponent, disVelTimeList.Last(), input.velParam,
                             lengthOfComponent.lengthBetweenPoints,
                             lengthOfComponent.length,
                             lengthOfComponent.indexOfEnd - lengthOfComponent.indexOfStart);
+                if (status != ErrorCode.Success)
+                    return status;
 
                 foreach (var item in disVelTimesOfComponent)
                     disVelTimeList.Add(item);
@@ -470,7 +475,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                         calcul_keyPoints.Add(pt[j] + sp);
                     angDvt = new DisVelTime[pt.Length];
                     if (disVelTimeList.Count != 0)
-                        angVel = angDvt.Last();
+                        angVel = disVelTimeList.Last();
 
                     //速度規劃
                     if (RtcpDVT(angleOfSegment, pt.Length, lastSegmentIsVelocityChange, ref angularDis, input.deta_deg, ref angDvt, angVel, input.velParam) == 1)
@@ -506,11 +511,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                         // segment is planned with the angular limits.
                         angDvt = new DisVelTime[1];
                         if (disVelTimeList.Count != 0)
-                            angVel = angDvt.Last();
+                            angVel = disVelTimeList.Last();
                         Trapezoidal(ref angDvt, angVel, input.angVelParam,
                         angularDis.lengthBetweenPoints, angularDis.length, angularDis.indexOfEnd - angularDis.indexOfStart);
                         // Inside that range the distance is held flat, so only rotation advances.
-                        for (var j = angularDis.indexOfStart + 1; j < angularDis.indexOfEnd; j++)
+                        // angDvt holds only that range, so its own index starts at 0.
+                        for (var j = 1; j < angDvt.Length; j++)
                             angDvt[j].dis = angDvt[j - 1].dis;
                         foreach (DisVelTime j in angDvt)
                             disVelTimeList.Add(j);
@@ -547,7 +553,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 angularDis.Modify(1, angularDis.lengthBetweenPoints.Last());
 
                 if (disVelTimeList.Count != 0)
-                    angVel = angDvt.Last();
+                    angVel = disVelTimeList.Last();
                 Trapezoidal(ref angDvt, angVel, input.angVelParam,
                 angularDis.lengthBetweenPoints, angularDis.length, angularDis.indexOfEnd - angularDis.indexOfStart);
             }
@@ -560,7 +566,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                                                                        calcul_keyPoints[postCount - 2], 3));
                 angularDis.Modify(1, angularDis.lengthBetweenPoints.Last());
                 if (disVelTimeList.Count != 0)
-                    angVel = angDvt.Last();
+                    angVel = disVelTimeList.Last();
 
                 Trapezoidal(ref angDvt, angVel, input.velParam,
                             angularDis.lengthBetweenPoints, angularDis.length,

@@ -213,6 +213,8 @@ public class StationTests
     [InlineData(186, "evolvent", MachineType._5AxisBC, 1)]
     [InlineData(187, "evolvent from the centre", MachineType._5AxisAC, 2)]
     [InlineData(188, "fitting", MachineType._5AxisBC, 0)]
+    [InlineData(189, "spline turning in place", MachineType._5AxisAC, 0)]
+    [InlineData(190, "line shorter than the step", MachineType._5AxisBC, 0)]
     public void FiveAxisPlans(int id, string kind, MachineType type, int turns)
     {
         Register(id);
@@ -222,6 +224,8 @@ public class StationTests
             "line" => Input(PathIntplCurveType.PathIntpl, K0, K0, K1),
             "circle" => Input(PathIntplCurveType.PathIntpl, K0, K0, K1, K2),
             "spline" => Input(PathIntplCurveType.PathIntpl, K0, K1, K2, K3),
+            "spline turning in place" => Input(PathIntplCurveType.PathIntpl, K0, K1, K1 with { B = 24 }, K2, K3),
+            "line shorter than the step" => Input(PathIntplCurveType.PathIntpl, K0, K0 with { B = 11 }, K0 with { B = 12 }, K0 with { X = 10.5, B = 13 }),
             "helix" => Input(PathIntplCurveType.Helix, K0, K1 with { Z = 5 }),
             "evolvent" => Input(PathIntplCurveType.Evolvent, K0, K1 with { Y = 20 }),
             "evolvent from the centre" => Input(PathIntplCurveType.Evolvent, K0 with { X = 0 }, K1 with { Y = 20 }),
@@ -255,13 +259,45 @@ public class StationTests
                 break;
             case "circle": case "fitting": Assert.All(poses, p => Assert.Equal(10, R(p), 4)); break;
             case "helix": Assert.All(poses, p => Assert.Equal(10, R(p), 4)); break;
-            case "spline": Assert.Contains(poses, p => (p.ToXYZ() - K2.ToXYZ()).Norm(2) < 1e-4); break;
-            default: for (int i = 1; i < poses.Count; i++) Assert.InRange(R(poses[i]), R(poses[i - 1]) - 1e-9, 20 + 1e-9); break;
+            case "spline": case "spline turning in place": Assert.Contains(poses, p => (p.ToXYZ() - K2.ToXYZ()).Norm(2) < 1e-4); break;
+            case "line shorter than the step": Assert.Equal(0.5, output.length, 6); break;
+            // The evolvents grow outwards and turn clockwise, the default direction.
+            default:
+                for (int i = 1; i < poses.Count; i++)
+                {
+                    Assert.InRange(R(poses[i]), R(poses[i - 1]) - 1e-9, 20 + 1e-9);
+                    Assert.True(poses[i - 1].X * poses[i].Y - poses[i - 1].Y * poses[i].X <= 1e-9, $"turn {i}");
+                }
+                break;
         }
         var last = keys[^1];
         if (kind == "helix") NearXYZ(last, poses[^1], input.deta);
         else Near(ToAxis(id, last), axes[^1], 1e-4);
         Assert.True(output.time > 0);
+    }
+
+    [Fact]
+    public void FiveAxisClosedEvolvent_AddsOneCircleAtTheEndRadius()
+    {
+        // From a start off the centre (5, 5) and from the centre itself; the end lies 20 from it.
+        foreach (var (id, start) in new[] { (191, new XYZABC(15, 5, 0, 0, 10, 20)), (192, new XYZABC(5, 5, 0, 0, 10, 20)) })
+        {
+            Register(id);
+            var outputs = new[] { PathIntplCurveType.Evolvent, PathIntplCurveType.Evolvent_Close }.Select(t =>
+            {
+                var input = Input(t, start, new XYZABC(5, 25, 0, 0, 20, 40));
+                input.center = new TrajectoryPlanning.XY(5, 5);
+                var output = new OutputParam();
+                Assert.Equal(ErrorCode.Success, RobotTrajectoryPlanningFunc(id, input, output, MachineType._5AxisAC));
+                return output;
+            }).ToArray();
+            int spiral = outputs[0].motionData.Count - 1;
+            var circle = outputs[1].motionData.Skip(spiral).Take(outputs[1].motionData.Count - spiral - 1).Select(a => ToPose(id, a)).ToList();
+            Assert.All(circle, p => Assert.Equal(20, Math.Sqrt((p.X - 5) * (p.X - 5) + (p.Y - 5) * (p.Y - 5)), 4));
+            Assert.Equal((int)Math.Floor(2 * Math.PI * 20) + 1, circle.Count);
+            // The circle's whole steps replace the spiral's last step, which is 1 to 2 long.
+            Assert.InRange(outputs[1].length - outputs[0].length, 2 * Math.PI * 20 - 3, 2 * Math.PI * 20 - 1);
+        }
     }
 
     [Fact]
