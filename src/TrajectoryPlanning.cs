@@ -316,17 +316,18 @@ namespace Garretor.Motion.TrajectoryPlannings
             XYZABC[] coordinates = new XYZABC[8];
             for (int i = 0; i < 8; i++) coordinates[i] = motorData[i].ToXYZABC();
             // The file is read before it is written. Lcoef17ParamSave and Lcoef28ParamSave are
-            // written from the shared static state, so the read is the step that fills them.
+            // written from the shared static state: the read fills Lcoef17ParamSave, and
+            // SetRefCsys recomputes Lcoef28ParamSave from it for the new positions.
             int flag = ReadData(structParamFile);
             if (flag != 1)
                 return ErrorCode.ParameterFileReadError;
+            SetRefCsys(coordinates, Axis5_Camera.ToXYZABC(), Axis5_Tool.ToXYZABC(), Axis5_Altimeter.ToXYZABC());
             flag = WriteData(structParamFile, Lcoef17ParamSave, Lcoef28ParamSave, coordinates, Axis5_Camera.ToXYZABC(),
                     Axis5_Tool.ToXYZABC(), Axis5_Altimeter.ToXYZABC());
             if (flag != 1)
                 return ErrorCode.ParameterFileWriteError;
-            // SetRefCsys recomputes Lcoef28ParamSave from Lcoef17ParamSave. Each station then gets
-            // its own copies, so later edits to the static fields do not change stored stations.
-            SetRefCsys(coordinates, Axis5_Camera.ToXYZABC(), Axis5_Tool.ToXYZABC(), Axis5_Altimeter.ToXYZABC());
+            // Each station gets its own copies, so later edits to the static fields do not change
+            // stored stations.
             StationParam stationParam = new StationParam
             {
                 stationID = stationID,

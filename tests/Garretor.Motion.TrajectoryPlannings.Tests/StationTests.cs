@@ -72,7 +72,14 @@ public class StationTests
         Assert.Equal(0, tool.X, 6); Assert.Equal(0, tool.Y, 6);
         var atCam = ToPose(101, cam.ToXYZABC());
         Assert.Equal(-5, atCam.X, 6); Assert.Equal(-6, atCam.Y, 6);
+        // Registered again with the camera at the centre, the file holds the new Lcoef28, which
+        // then equals Lcoef17.
+        Assert.Equal(ErrorCode.Success, SetStructData(103, f, Motors, Centre, Centre, new PositionArray(3, 4, 5, 0, 0)));
+        Assert.All(Doubles(f)[210..].Zip(d[..144]), p => Assert.Equal(p.Second, p.First, 9));
 
+        string cut = Path.GetTempFileName();
+        File.WriteAllBytes(cut, File.ReadAllBytes(f)[..800]);
+        Assert.Equal(ErrorCode.ParameterFileReadError, SetStructData(102, cut, Motors, Centre, Centre, Centre));
         Assert.Equal(ErrorCode.ParameterFileReadError, SetStructData(102, f + ".missing", Motors, Centre, Centre, Centre));
         Assert.Equal(ErrorCode.StructuralParamNullError, SetStructData(102, f, Motors, null, Centre, Centre));
     }
