@@ -287,6 +287,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             catch
             {
                 br.Close();
+                return -1;
             }
 
             return 1;
