@@ -489,10 +489,9 @@ namespace Garretor.Motion.TrajectoryPlannings
             }
             double alpha = Math.Acos(n1Ave[2]);     //+/-
             double theta;
-            // theta comes from asin, so it covers only ±90 degrees. The sign of n1Ave[0] is not
-            // recovered.
+            // theta is the azimuth of the normal, so Rz(theta)·Ry(alpha) turns Z onto it.
             if (alpha == 0) theta = 0; //Y轴在阿尔法偏移为0度情况下的偏航角
-            else theta = Math.Asin(n1Ave[1] / Math.Sqrt(Math.Pow(n1Ave[0], 2) + Math.Pow(n1Ave[1], 2)));
+            else theta = Math.Atan2(n1Ave[1], n1Ave[0]);
 
             Matrix<double> A17New = MatrixBuilder.Dense(4, dataNum - 1);
             for (int i = 0; i < dataNum - 1; i++)

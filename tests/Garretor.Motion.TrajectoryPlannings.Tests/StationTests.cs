@@ -142,6 +142,15 @@ public class StationTests
             var c = TheCenterOfAxisC(id);
             Assert.Equal(90, c.X, 6); Assert.Equal(60, c.Y, 6);
         }
+        // At B = -20 the tool Z axis leans toward -X, and the mark runs on a circle of radius 8 in
+        // the plane square to it, round the same centre.
+        double s = Math.Sin(Math.PI / 9), co = Math.Cos(Math.PI / 9);
+        var tilted = new[] { 0.0, 30, 120, 210, 300 }.Select(c => new PositionArray(8 * co * Math.Cos(c * Math.PI / 180) - off2[0],
+            8 * Math.Sin(c * Math.PI / 180) - off2[1], 8 * s * Math.Cos(c * Math.PI / 180) - off2[2], -20, c)).ToArray();
+        f = Register(134);
+        Assert.NotEqual(-1, SetStructDataAfterCameraChanged(134, f, tilted));
+        d = Doubles(f);
+        Assert.Equal(-90, d[99], 6); Assert.Equal(-60, d[103], 6);
         Assert.Equal(-1, SetStructDataAfterCameraChanged(133, f + ".missing", pts));
         Assert.Equal(ErrorCode.ParameterFileReadError, SetStructDataAfterCameraChanged(133, f + ".missing", pts, ref error));
     }
