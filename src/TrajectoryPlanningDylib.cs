@@ -110,15 +110,15 @@ namespace Garretor.Motion.TrajectoryPlannings
             /// </summary>
             public static bool operator ==(Quaternion left, Quaternion right)
             {
-                return left.Equals(right);
+                return ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
             }
             public static bool operator !=(Quaternion left, Quaternion right)
             {
-                return !left.Equals(right);
+                return !(left == right);
             }
             /// <summary>
-            /// Because this overload takes object, a comparison against null goes through
-            /// Equals(object), which returns false for null.
+            /// A comparison against null takes the Quaternion overloads above; this one compares
+            /// through Equals(object), which is false for anything but an equal quaternion.
             /// </summary>
             public static bool operator ==(Quaternion left, object right)
             {
@@ -171,7 +171,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             {
                 // This uses exact floating-point comparison, unlike XYZ.Equals, which uses
                 // MathHelper.Epsilon.
-                if (this.W == obj.W && this.V[0] == obj.V[0] && this.V[1] == obj.V[1] && this.V[2] == obj.V[2])
+                if (!ReferenceEquals(obj, null) && this.W == obj.W && this.V[0] == obj.V[0] && this.V[1] == obj.V[1] && this.V[2] == obj.V[2])
                     return true;
                 return false;
             }

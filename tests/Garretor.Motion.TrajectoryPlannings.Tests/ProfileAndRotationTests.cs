@@ -113,6 +113,9 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             var q = Quaternion.GetControlPointsForSquad(bent)[1];
             Assert.Equal(1, Math.Sqrt(q.W * q.W + q.X * q.X + q.Y * q.Y + q.Z * q.Z), 9);
             Assert.True(Quaternion.DotProduct(q, bent[1]) < 1 - 1e-6);
+            // Only null equals null.
+            Quaternion none = null;
+            Assert.True(q != null && !(null == q) && none == null);
         }
     }
 }
