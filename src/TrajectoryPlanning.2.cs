@@ -696,7 +696,10 @@ namespace Garretor.Motion.TrajectoryPlannings
             db = 0.0; dc = 0.0;
 
             //逆運動学の演算をする関数の呼出
-            while (true)
+            int count = 0;
+            // Capped at 300 steps like SolveAxis5BC, which the degree-sized steps need to converge;
+            // the result is returned even without convergence.
+            while (count < 300)
             {
                 Vector<double> RTvectorTmp = RTvector_ZYX_(0.0, b, c);
 
@@ -713,10 +716,10 @@ namespace Garretor.Motion.TrajectoryPlannings
                                 0,
                                 Math.Cos(roll)*Math.Cos(pitch),
                                 -Math.Sin(roll)*Math.Sin(pitch),
-                                Math.Sin(roll)*Math.Cos(pitch),
+                                0,
                                 Math.Sin(roll)*Math.Cos(pitch),
                                 -Math.Cos(pitch),
-                                -Math.Sin(pitch),
+                                0,
                                 -Math.Sin(pitch)});
 
 
@@ -735,6 +738,8 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                 db = 2.0 * JY * (RTvectorTmp - g);
                 dc = 2.0 * JX * (RTvectorTmp - g);
+
+                count++;
 
                 if (Math.Abs(db) < eps && Math.Abs(dc) < eps)
                 {
