@@ -628,7 +628,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                                 Math.Cos(roll)*Math.Sin(pitch)*Math.Cos(yaw) + Math.Sin(roll)*Math.Sin(yaw),
                                 -Math.Cos(roll)*Math.Sin(pitch)*Math.Sin(yaw) + Math.Sin(roll)*Math.Cos(yaw),
                                 0, Math.Sin(roll)*Math.Sin(pitch)*Math.Cos(yaw) - Math.Cos(roll)*Math.Sin(yaw),
-                                -Math.Sin(roll)*Math.Sin(pitch)*Math.Sin(yaw) - Math.Sin(roll)*Math.Cos(yaw),
+                                -Math.Sin(roll)*Math.Sin(pitch)*Math.Sin(yaw) - Math.Cos(roll)*Math.Cos(yaw),
                                 0, Math.Cos(pitch)*Math.Cos(yaw),
                                 -Math.Cos(pitch)*Math.Sin(yaw)});
 
