@@ -394,10 +394,11 @@ namespace Garretor.Motion.TrajectoryPlannings
             {
                 Stations_Param.Add(stationID, stationParam);
             }
-            WriteData(structParamFile, Lcoef17ParamSave, Lcoef28ParamSave, coordinates, Axis5_Camera, Axis5_Tool,
-                Axis5_Altimeter);
-            // Returns -1 on failure, or otherwise the fitted value. The result of WriteData is not
-            // checked.
+            if (WriteData(structParamFile, Lcoef17ParamSave, Lcoef28ParamSave, coordinates, Axis5_Camera, Axis5_Tool,
+                Axis5_Altimeter) != 1)
+                return -1;
+            // Returns -1 on failure, including a file that cannot be written, or otherwise the
+            // fitted value.
             return error;
         }
 
