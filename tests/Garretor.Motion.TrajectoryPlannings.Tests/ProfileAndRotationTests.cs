@@ -95,6 +95,11 @@ namespace Garretor.Motion.TrajectoryPlannings.Tests
             // Without a count, one point per full step of delta degrees.
             PositionIntplFor5AxisWithQuaternion(start, end, 2, out _, out P[] stepped);
             Assert.Equal((int)Math.Floor(degree / (2 * Math.PI / 180)), stepped.Length);
+            // The same pose twice is no turn, so no step is due, even where the dot product
+            // rounds above one.
+            PositionIntplFor5AxisWithQuaternion(new P(0, 0, 0, 5, 5, 5), new P(0, 0, 0, 5, 5, 5), 2, out double none, out P[] same);
+            Assert.Equal(0, none);
+            Assert.Empty(same);
         }
 
         [Fact]
