@@ -316,17 +316,18 @@ namespace Garretor.Motion.TrajectoryPlannings
             XYZABC[] coordinates = new XYZABC[8];
             for (int i = 0; i < 8; i++) coordinates[i] = motorData[i].ToXYZABC();
             // The file is read before it is written. Lcoef17ParamSave and Lcoef28ParamSave are
-            // written from the shared static state, so the read is the step that fills them.
+            // written from the shared static state: the read fills Lcoef17ParamSave, and
+            // SetRefCsys recomputes Lcoef28ParamSave from it for the new positions.
             int flag = ReadData(structParamFile);
             if (flag != 1)
                 return ErrorCode.ParameterFileReadError;
+            SetRefCsys(coordinates, Axis5_Camera.ToXYZABC(), Axis5_Tool.ToXYZABC(), Axis5_Altimeter.ToXYZABC());
             flag = WriteData(structParamFile, Lcoef17ParamSave, Lcoef28ParamSave, coordinates, Axis5_Camera.ToXYZABC(),
                     Axis5_Tool.ToXYZABC(), Axis5_Altimeter.ToXYZABC());
             if (flag != 1)
                 return ErrorCode.ParameterFileWriteError;
-            // SetRefCsys recomputes Lcoef28ParamSave from Lcoef17ParamSave. Each station then gets
-            // its own copies, so later edits to the static fields do not change stored stations.
-            SetRefCsys(coordinates, Axis5_Camera.ToXYZABC(), Axis5_Tool.ToXYZABC(), Axis5_Altimeter.ToXYZABC());
+            // Each station gets its own copies, so later edits to the static fields do not change
+            // stored stations.
             StationParam stationParam = new StationParam
             {
                 stationID = stationID,
@@ -393,10 +394,11 @@ namespace Garretor.Motion.TrajectoryPlannings
             {
                 Stations_Param.Add(stationID, stationParam);
             }
-            WriteData(structParamFile, Lcoef17ParamSave, Lcoef28ParamSave, coordinates, Axis5_Camera, Axis5_Tool,
-                Axis5_Altimeter);
-            // Returns -1 on failure, or otherwise the fitted value. The result of WriteData is not
-            // checked.
+            if (WriteData(structParamFile, Lcoef17ParamSave, Lcoef28ParamSave, coordinates, Axis5_Camera, Axis5_Tool,
+                Axis5_Altimeter) != 1)
+                return -1;
+            // Returns -1 on failure, including a file that cannot be written, or otherwise the
+            // fitted value.
             return error;
         }
 
@@ -488,10 +490,9 @@ namespace Garretor.Motion.TrajectoryPlannings
             }
             double alpha = Math.Acos(n1Ave[2]);     //+/-
             double theta;
-            // theta comes from asin, so it covers only ±90 degrees. The sign of n1Ave[0] is not
-            // recovered.
+            // theta is the azimuth of the normal, so Rz(theta)·Ry(alpha) turns Z onto it.
             if (alpha == 0) theta = 0; //Y轴在阿尔法偏移为0度情况下的偏航角
-            else theta = Math.Asin(n1Ave[1] / Math.Sqrt(Math.Pow(n1Ave[0], 2) + Math.Pow(n1Ave[1], 2)));
+            else theta = Math.Atan2(n1Ave[1], n1Ave[0]);
 
             Matrix<double> A17New = MatrixBuilder.Dense(4, dataNum - 1);
             for (int i = 0; i < dataNum - 1; i++)

@@ -72,7 +72,14 @@ public class StationTests
         Assert.Equal(0, tool.X, 6); Assert.Equal(0, tool.Y, 6);
         var atCam = ToPose(101, cam.ToXYZABC());
         Assert.Equal(-5, atCam.X, 6); Assert.Equal(-6, atCam.Y, 6);
+        // Registered again with the camera at the centre, the file holds the new Lcoef28, which
+        // then equals Lcoef17.
+        Assert.Equal(ErrorCode.Success, SetStructData(103, f, Motors, Centre, Centre, new PositionArray(3, 4, 5, 0, 0)));
+        Assert.All(Doubles(f)[210..].Zip(d[..144]), p => Assert.Equal(p.Second, p.First, 9));
 
+        string cut = Path.GetTempFileName();
+        File.WriteAllBytes(cut, File.ReadAllBytes(f)[..800]);
+        Assert.Equal(ErrorCode.ParameterFileReadError, SetStructData(102, cut, Motors, Centre, Centre, Centre));
         Assert.Equal(ErrorCode.ParameterFileReadError, SetStructData(102, f + ".missing", Motors, Centre, Centre, Centre));
         Assert.Equal(ErrorCode.StructuralParamNullError, SetStructData(102, f, Motors, null, Centre, Centre));
     }
@@ -135,6 +142,15 @@ public class StationTests
             var c = TheCenterOfAxisC(id);
             Assert.Equal(90, c.X, 6); Assert.Equal(60, c.Y, 6);
         }
+        // At B = -20 the tool Z axis leans toward -X, and the mark runs on a circle of radius 8 in
+        // the plane square to it, round the same centre.
+        double s = Math.Sin(Math.PI / 9), co = Math.Cos(Math.PI / 9);
+        var tilted = new[] { 0.0, 30, 120, 210, 300 }.Select(c => new PositionArray(8 * co * Math.Cos(c * Math.PI / 180) - off2[0],
+            8 * Math.Sin(c * Math.PI / 180) - off2[1], 8 * s * Math.Cos(c * Math.PI / 180) - off2[2], -20, c)).ToArray();
+        f = Register(134);
+        Assert.NotEqual(-1, SetStructDataAfterCameraChanged(134, f, tilted));
+        d = Doubles(f);
+        Assert.Equal(-90, d[99], 6); Assert.Equal(-60, d[103], 6);
         Assert.Equal(-1, SetStructDataAfterCameraChanged(133, f + ".missing", pts));
         Assert.Equal(ErrorCode.ParameterFileReadError, SetStructDataAfterCameraChanged(133, f + ".missing", pts, ref error));
     }
