@@ -13,7 +13,7 @@ namespace Garretor.Motion.TrajectoryPlannings
         private static Dictionary<int, StationParam> Stations_Param;
         /// <summary>
         /// Lcoef17 read from the parameter file and the Lcoef28 derived from it. Both start as
-        /// 12x12 zero matrices, because SetStructData writes them before anything else sets them.
+        /// 12x12 zero matrices.
         /// </summary>
         private static Matrix<double> Lcoef17ParamSave;
         private static Matrix<double> Lcoef28ParamSave;
