@@ -344,9 +344,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                     // Segment length = angle between successive radius vectors × radius.
                     lengthOfComponent.lengthBetweenPoints.Add((Math.Acos(positionStartBetween2subket * positionOfFormer /
                         positionStartBetween2subket.Norm(2) / positionOfFormer.Norm(2))) * rPositionEnd);
-                    positionStartBetween2subket = VectorBuilder.DenseOfArray(new double[] { newPos[0],
-                                                                                        newPos[1],
-                                                                                        newPos[2] });
+                    positionStartBetween2subket = positionOfFormer;
                 }
                 // Ends the path on the spiral end point again after the circle.
                 keyPoints_new_out.Add(lastKeyPoint); //將最後一個keypoint放回去
