@@ -370,7 +370,7 @@ namespace Garretor.Motion.TrajectoryPlannings
 
             Vector<double> x, y, z;
 
-            bool isStraight;//是螺旋线
+            bool startOnCenter;//是螺旋线
             var rotateMatrix = MatrixBuilder.Dense(3, 3);
             // When the start and end coincide, the path is one or more full circles in the start's
             // Z plane around Center: one, and numOfTurns more.
@@ -419,11 +419,11 @@ namespace Garretor.Motion.TrajectoryPlannings
             z = VectorBuilder.Dense(3);
             // When the start sits on the centre, the helix grows from radius 0. Its per-radian
             // growth r1 and rise h come from the end offset divided by the total turn angle.
-            isStraight = (Math.Abs(startPoint[0] - center[0]) <= 1e-6)
+            startOnCenter = (Math.Abs(startPoint[0] - center[0]) <= 1e-6)
                       && (Math.Abs(startPoint[1] - center[1]) <= 1e-6)
                       && (Math.Abs(startPoint[2] - center[2]) <= 1e-6);
             //此处处理了螺旋渐开线的两个种类，当中心点与起点相同时，此渐开线有简便算法处理
-            if (isStraight)
+            if (startOnCenter)
             {
                 Vector<double> origin = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 0 });
                 Vector<double> actualStart = startPoint - origin;

@@ -29,7 +29,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             if (input.normal != XYZ.Zero)
                 normal = VectorBuilder.DenseOfArray(input.normal.ToArray()); // 法向量，表示繞轉軸垂直方向
 
-            double rStart = 0, rEnd = 0, zStart = 0, rGrowth = 0, hStart = 0, thetaStart = 0, thetaEnd = 0, theta = 0;
+            double rStart = 0, radialPerTurn = 0, zGrowth = 0, rGrowth = 0, risePerTurn = 0, thetaStart = 0, thetaEnd = 0, theta = 0;
             var coordX = VectorBuilder.Dense(3);
             var coordY = VectorBuilder.Dense(3);
             var coordN = VectorBuilder.Dense(3);
@@ -37,20 +37,20 @@ namespace Garretor.Motion.TrajectoryPlannings
 
             #region 用來判斷是不是轉塊螺線
 
-            bool error_cylindric = false;
+            bool startOnCenter = false;
             // The start counts as lying on the center only when X, Y and Z each differ by at most
             // 1e-6.
             if (Math.Abs(positionStart[0] - center[0]) <= 0.000001 &&
                  Math.Abs(positionStart[1] - center[1]) <= 0.000001 &&
                   Math.Abs(positionStart[2] - center[2]) <= 0.000001)
-                error_cylindric = true;
+                startOnCenter = true;
 
             #endregion
 
-            double transform_move_dis_6d_xy = 0;
-            var transform_matrix_6D = MatrixBuilder.Dense(3, 3); //3d
+            double spiralLength = 0;
+            var transform_matrix = MatrixBuilder.Dense(3, 3); //3d
 
-            if (error_cylindric)
+            if (startOnCenter)
             {
                 #region 3軸轉塊螺線
                 var offset_center = VectorBuilder.DenseOfArray(new double[] { 0, 0, 0 });
@@ -64,7 +64,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // rGrowth is chosen so that the radius reaches the planar end distance at theta.
                 // For an end offset of (3,4), rGrowth = 5/(6π) when theta = 6π.
                 rGrowth = Math.Sqrt((Math.Pow(arch_end[0], 2) + Math.Pow(arch_end[1], 2)) / Math.Pow(theta, 2));
-                zStart = arch_end[2] / theta;
+                zGrowth = arch_end[2] / theta;
                 // Acos only returns 0..π, so a negative Y mirrors the angle to 2π − angle,
                 // covering the full circle. The local X axis then points toward the end, and the
                 // local Y axis makes a clockwise frame, as in the branch below.
@@ -74,13 +74,13 @@ namespace Garretor.Motion.TrajectoryPlannings
                 coordY = VectorBuilder.DenseOfArray(new double[] { Math.Sin(sita2), -Math.Cos(sita2), 0 });
                 coordN = VectorBuilder.DenseOfArray(new double[] { 0, 0, 1 });
 
-                // rEnd and hStart are the radius and height gained per full turn, the form that
-                // GetLengthOfArchimedesHelix takes.
-                rEnd = Math.Abs(rGrowth) * 2 * Math.PI;
-                hStart = zStart * 2 * Math.PI;
+                // radialPerTurn and risePerTurn are the radius and height gained per full turn, the
+                // form that GetLengthOfArchimedesHelix takes.
+                radialPerTurn = Math.Abs(rGrowth) * 2 * Math.PI;
+                risePerTurn = zGrowth * 2 * Math.PI;
                 thetaStart = 0;
                 thetaEnd = theta;
-                transform_move_dis_6d_xy = GetLengthOfArchimedesHelix(rEnd, hStart, theta);
+                spiralLength = GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, theta);
                 #endregion
             }
             else
@@ -133,19 +133,19 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // The radius changes linearly over the swept angle. thetaStart = rStart / rGrowth
                 // makes r = rGrowth·θ hold at the start.
                 rGrowth = (rEnd2 - rStart) / sita;
-                zStart = (positionE2[2] - center2[2]) / sita;
+                zGrowth = (positionE2[2] - center2[2]) / sita;
                 thetaStart = rStart / rGrowth;
                 thetaEnd = thetaStart + sita;
 
-                rEnd = rGrowth * 2 * Math.PI;
-                hStart = zStart * 2 * Math.PI;
+                radialPerTurn = rGrowth * 2 * Math.PI;
+                risePerTurn = zGrowth * 2 * Math.PI;
 
-                if (rEnd < 0)
-                    rEnd *= -1;
+                if (radialPerTurn < 0)
+                    radialPerTurn *= -1;
 
                 // The arc length of the swept part is the cumulative helix length at thetaEnd
                 // minus that at thetaStart.
-                transform_move_dis_6d_xy = GetLengthOfArchimedesHelix(rEnd, hStart, thetaEnd) - GetLengthOfArchimedesHelix(rEnd, hStart, thetaStart);
+                spiralLength = GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, thetaEnd) - GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, thetaStart);
 
                 #endregion
             }
@@ -155,11 +155,11 @@ namespace Garretor.Motion.TrajectoryPlannings
             if (input.rotationDirection == RotationDirection.CounterClockwise)
                 coordY *= -1;
 
-            transform_matrix_6D = MatrixBuilder.DenseOfColumnVectors(coordX, coordY, coordN);
+            transform_matrix = MatrixBuilder.DenseOfColumnVectors(coordX, coordY, coordN);
 
 
             //計算出yp點
-            var calcu_point_num = (int)Math.Floor(transform_move_dis_6d_xy / input.deta); //密合行程/每輪訊號的週期
+            var calcu_point_num = (int)Math.Floor(spiralLength / input.deta); //密合行程/每輪訊號的週期
             var real_span = 0.0;
 
             GetDVTpara lengthOfComponent = new(0, 0, 0);
@@ -171,7 +171,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             var translatePointOfComponent = VectorBuilder.Dense(3);
 
 
-            double e3Pulse_temp;
+            double sweptAngle;
 
             #region 計算位移量
 
@@ -179,30 +179,30 @@ namespace Garretor.Motion.TrajectoryPlannings
             {
                 // The target arc length is measured from the helix origin, so the length already
                 // present at thetaStart is added.
-                var arc_length2 = input.deta * i + GetLengthOfArchimedesHelix(rEnd, hStart, thetaStart);
+                var arc_length2 = input.deta * i + GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, thetaStart);
                 Func<double, double, double, double> fun_length = GetLengthOfArchimedesHelix;
 
                 // Bisection within [thetaStart, thetaEnd] to a tolerance of 1e-5. Subtracting
                 // thetaStart gives the angle swept from the start point.
-                e3Pulse_temp = DichotomySolveHelix(thetaStart, thetaEnd, arc_length2, 0.00001,
-                                                rEnd, hStart, fun_length) - thetaStart;
+                sweptAngle = DichotomySolveHelix(thetaStart, thetaEnd, arc_length2, 0.00001,
+                                                radialPerTurn, risePerTurn, fun_length) - thetaStart;
 
                 // The point is built in the local frame, then rotated by the frame matrix and
                 // shifted by the center.
-                pointOfComponent[0] = (rStart + rGrowth * e3Pulse_temp) * Math.Cos(e3Pulse_temp);
-                pointOfComponent[1] = (rStart + rGrowth * e3Pulse_temp) * Math.Sin(e3Pulse_temp);
-                pointOfComponent[2] = zStart * e3Pulse_temp;
+                pointOfComponent[0] = (rStart + rGrowth * sweptAngle) * Math.Cos(sweptAngle);
+                pointOfComponent[1] = (rStart + rGrowth * sweptAngle) * Math.Sin(sweptAngle);
+                pointOfComponent[2] = zGrowth * sweptAngle;
 
-                translatePointOfComponent = transform_matrix_6D * pointOfComponent;
+                translatePointOfComponent = transform_matrix * pointOfComponent;
                 keyPointsOfComponent.Add(new XYZABC(translatePointOfComponent + center));
                 // Keeps the last solved angle so the leftover length after the final point can be
                 // computed.
-                real_span = e3Pulse_temp;
+                real_span = sweptAngle;
             }
 
             for (var i = 0; i < calcu_point_num; i++)
                 lengthOfComponent.lengthBetweenPoints.Add(input.deta);
-            lengthOfComponent.Modify(calcu_point_num, transform_move_dis_6d_xy);
+            lengthOfComponent.Modify(calcu_point_num, spiralLength);
 
             #endregion
 
@@ -246,7 +246,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             {
                 // Last segment length = total spiral length minus the length covered up to the
                 // last solved angle.
-                lengthOfComponent.lengthBetweenPoints.Add(transform_move_dis_6d_xy - (GetLengthOfArchimedesHelix(rEnd, hStart, real_span + thetaStart) - GetLengthOfArchimedesHelix(rEnd, hStart, thetaStart)));
+                lengthOfComponent.lengthBetweenPoints.Add(spiralLength - (GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, real_span + thetaStart) - GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, thetaStart)));
                 lengthOfComponent.Modify(1, lengthOfComponent.lengthBetweenPoints[positionCount - lengthOfComponent.indexOfStart - 1]);
             }
 
@@ -296,7 +296,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 offset_positionEnd = offset_positionEnd.Normalize(2);
 
                 // A spiral grown from the center has no start direction; its frame normal is used.
-                normal = error_cylindric ? coordN : VectorCross(offset_positionStart, offset_positionEnd, 6);
+                normal = startOnCenter ? coordN : VectorCross(offset_positionStart, offset_positionEnd, 6);
                 normal = normal.Normalize(2);
 
                 positionOfOrigin = VectorCross(offset_positionEnd, normal, 6);
@@ -307,10 +307,10 @@ namespace Garretor.Motion.TrajectoryPlannings
                 offset_point1[5] = keyPoints_new_out[positionCount - 1].C;
 
                 //逆向轉一圈
-                transform_move_dis_6d_xy = transform_move_dis_6d_xy + System.Math.PI * 2 * rPositionEnd * (input.numOfTurns - 1);
+                spiralLength = spiralLength + System.Math.PI * 2 * rPositionEnd * (input.numOfTurns - 1);
                 calcu_point_num = (int)Math.Floor(System.Math.PI * 2 * rPositionEnd / input.deta);
 
-                var positionStartBetween2subket = VectorBuilder.DenseOfArray(new double[] { positionEnd[0] - center[0],
+                var previousPosition = VectorBuilder.DenseOfArray(new double[] { positionEnd[0] - center[0],
                                                                                         positionEnd[1] - center[1],
                                                                                         positionEnd[2] - center[2] });
 
@@ -342,9 +342,9 @@ namespace Garretor.Motion.TrajectoryPlannings
                                                                                 newPos[1],
                                                                                 newPos[2]});
                     // Segment length = angle between successive radius vectors × radius.
-                    lengthOfComponent.lengthBetweenPoints.Add((Math.Acos(positionStartBetween2subket * positionOfFormer /
-                        positionStartBetween2subket.Norm(2) / positionOfFormer.Norm(2))) * rPositionEnd);
-                    positionStartBetween2subket = positionOfFormer;
+                    lengthOfComponent.lengthBetweenPoints.Add((Math.Acos(previousPosition * positionOfFormer /
+                        previousPosition.Norm(2) / positionOfFormer.Norm(2))) * rPositionEnd);
+                    previousPosition = positionOfFormer;
                 }
                 // Ends the path on the spiral end point again after the circle.
                 keyPoints_new_out.Add(lastKeyPoint); //將最後一個keypoint放回去

@@ -60,7 +60,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 double totalLength = vB[2] - vA[2];
                 // Z rise per sample, so that the height goes linearly from vA to vB across the
                 // samples. It is zero when both points share a height.
-                double velocity = totalLength / num;
+                double risePerSample = totalLength / num;
 
                 for (int i = 0; i <= num - 1; i++)
                 {
@@ -71,7 +71,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                         Math.Sin(theta) * vRadialAxis + vPlaneCenter;
 
                     XYZ point = new XYZ(vPoint);
-                    point.Z += i * velocity;
+                    point.Z += i * risePerSample;
                     output.Add(point);
 
                     // Tangent is the derivative of the position with respect to theta. It is not
@@ -102,11 +102,11 @@ namespace Garretor.Motion.TrajectoryPlannings
                 Vector<double> v1 = VectorBuilder.Dense(3), v2 = VectorBuilder.Dense(3), v3 = VectorBuilder.Dense(3);
                 // The start point lies on the centre, so the curve is an Archimedean spiral that
                 // grows out from zero radius toward vB.
-                bool boundInCircle = (vA - vPlaneCenter).Norm(2) < MathHelper.epsilon;
+                bool startOnCenter = (vA - vPlaneCenter).Norm(2) < MathHelper.epsilon;
                 Matrix<double> mtxRotation = MatrixBuilder.Dense(3, 3);
                 #endregion
 
-                if (boundInCircle)
+                if (startOnCenter)
                 {
                     Vector<double> vZeroVector = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 0 });
                     Vector<double> Va2O = vA - vZeroVector;
@@ -259,7 +259,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 {//add wound mutile helix curve at the end of output
                     vConstZ = VectorBuilder.Dense(6);
 
-                    Vector<double> vSecondCenter = VectorBuilder.Dense(6);
+                    Vector<double> vSecondAxis = VectorBuilder.Dense(6);
 
                     // The extra turns run at the height of vB.
                     Center.Z = vB[2];
@@ -284,27 +284,27 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                     // The in-plane direction perpendicular to the end radius, which serves as the
                     // second axis of the circle that the wound turns follow.
-                    vSecondCenter = VectorCross(vBPtoC, vConstZ, 3);
+                    vSecondAxis = VectorCross(vBPtoC, vConstZ, 3);
 
-                    vSecondCenter = vSecondCenter.Normalize(2);
+                    vSecondAxis = vSecondAxis.Normalize(2);
 
                     // Samples for the extra full turns at the end radius, each spaced by arc
                     // length delta.
-                    int numOfCostToPoint = (int)Math.Floor(2 * Math.PI * radius2Center * numOfTurns / delta);
+                    int numOfTurnPoints = (int)Math.Floor(2 * Math.PI * radius2Center * numOfTurns / delta);
 
                     XYZ endPoint = output[num - 1];
                     if (rotationDirection == RotationDirection.CounterClockwise)
                         delta *= -1;
-                    for (int i = num; i <= num + numOfCostToPoint; i++)
+                    for (int i = num; i <= num + numOfTurnPoints; i++)
                     {
                         double theta = (i - num) * delta / radius2Center;
                         vConstZ = radius2Center * Math.Cos(theta) * vBPtoC + radius2Center * Math.Sin(theta) *
-                                   vSecondCenter;
+                                   vSecondAxis;
 
                         output.Add(new XYZ(vConstZ[0] + Center.X, vConstZ[1] + Center.Y, vConstZ[2] + Center.Z));
 
                         vConstZ = radius2Center * -Math.Sin(theta) * vBPtoC + radius2Center * Math.Cos(theta) *
-                            vSecondCenter;
+                            vSecondAxis;
 
                         tangentDir.Add(new XYZ(vConstZ));
                     }
@@ -314,7 +314,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                     output[num] = endPoint;
                     output.Add(output[num - 1]);//for linear correction
 
-                    num = num + numOfCostToPoint + 1;
+                    num = num + numOfTurnPoints + 1;
                 }
                 #endregion
                 return 1;

@@ -222,15 +222,15 @@ namespace Garretor.Motion.TrajectoryPlannings
                         bcAbsDis[j] = Math.Abs(axisSet[j].X - point.X) + Math.Abs(axisSet[j].Y - point.Y) + Math.Abs(axisSet[j].Z - point.Z) + Math.Abs(axisSet[j].A - point.A)
                             + Math.Abs(axisSet[j].C - point.C);
                     }
-                    int MaxIndex;
-                    // Despite the name, MaxIndex ends up holding the index of the smallest
-                    // distance. On ties the later candidate is favoured when comparing 0 against
-                    // 1, and the earlier one when comparing against 2.
-                    if (bcAbsDis[0] < bcAbsDis[1]) MaxIndex = 0;
-                    else MaxIndex = 1;
-                    if (bcAbsDis[2] < bcAbsDis[MaxIndex]) MaxIndex = 2;
+                    int MinIndex;
+                    // MinIndex ends up holding the index of the smallest distance. On ties the
+                    // later candidate is favoured when comparing 0 against 1, and the earlier one
+                    // when comparing against 2.
+                    if (bcAbsDis[0] < bcAbsDis[1]) MinIndex = 0;
+                    else MinIndex = 1;
+                    if (bcAbsDis[2] < bcAbsDis[MinIndex]) MinIndex = 2;
 
-                    axis0 = axisSet[MaxIndex];
+                    axis0 = axisSet[MinIndex];
                 }
                 else if (cz0 == 0 && bz0 == 0)
                 {
