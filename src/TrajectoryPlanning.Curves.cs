@@ -243,9 +243,9 @@ namespace Garretor.Motion.TrajectoryPlannings
         /// <returns></returns>
         private static int GetCardinalSplineCurve(XYZ[] points, double deta, List<XYZ> outp, List<XYZ> tangentDir, double tension = 0.5)
         {
-            // num00 counts the points emitted so far. The copy loops use it only as an offset, so
-            // every segment's samples are appended in order.
-            int num00 = 0;
+            // numEmitted counts the points emitted so far. The copy loops use it only as an offset,
+            // so every segment's samples are appended in order.
+            int numEmitted = 0;
             for (int j = 0; j < points.Length - 1; j++)
             {
                 XYZ tan = new XYZ();
@@ -259,19 +259,19 @@ namespace Garretor.Motion.TrajectoryPlannings
                     double[,] pointMatrix = { { points[j].X, points[j].Y, points[j].Z }, { points[j].X, points[j].Y, points[j].Z }, { points[j + 1].X, points[j + 1].Y, points[j + 1].Z }, { points[j + 2].X, points[j + 2].Y, points[j + 2].Z } };
                     double curveLength = CardinalSplineGuassLengendre(0, 1, pointMatrix, tension);
 
-                    // Samples run from arc length 0 to Num02·deta. The segment's start knot is
-                    // included and its end knot is left to the next segment, so knots are not
+                    // Samples run from arc length 0 to numOfSteps·deta. The segment's start knot
+                    // is included and its end knot is left to the next segment, so knots are not
                     // duplicated.
-                    int Num02 = (int)Math.Floor(curveLength / deta);
+                    int numOfSteps = (int)Math.Floor(curveLength / deta);
                     int count = 0;
-                    var p = new XYZ[Num02 + 1];
-                    for (int i = 0; i <= Num02; i++)
+                    var p = new XYZ[numOfSteps + 1];
+                    for (int i = 0; i <= numOfSteps; i++)
                     {
-                        // xx is the target arc length within the segment. Newton iteration with
+                        // arcLength is the target within the segment. Newton iteration with
                         // tolerance 0.01 turns it into the spline parameter, which makes the
                         // spacing even in distance rather than in parameter.
-                        double xx = deta * i;
-                        double curveParameter = NewtonIteration_SolveCardinalSplinePoint(0, 1, xx, 0.01, pointMatrix, tension);
+                        double arcLength = deta * i;
+                        double curveParameter = NewtonIteration_SolveCardinalSplinePoint(0, 1, arcLength, 0.01, pointMatrix, tension);
 
                         p[count].X = CalculateAxisCoordinate(points[j].X, points[j].X, points[j + 1].X, points[j + 2].X, tension, curveParameter);
                         p[count].Y = CalculateAxisCoordinate(points[j].Y, points[j].Y, points[j + 1].Y, points[j + 2].Y, tension, curveParameter);
@@ -285,24 +285,24 @@ namespace Garretor.Motion.TrajectoryPlannings
                         tangentDir.Add(tan);
                     }
 
-                    for (int i = num00; i < num00 + count; i++)
+                    for (int i = numEmitted; i < numEmitted + count; i++)
                     {
-                        outp.Add(p[i - num00]);
+                        outp.Add(p[i - numEmitted]);
                     }
-                    num00 += count;
+                    numEmitted += count;
                 }
                 else if (j == points.Length - 2)
                 {
                     double[,] pointMatrix = { { points[j - 1].X, points[j - 1].Y, points[j - 1].Z }, { points[j].X, points[j].Y, points[j].Z }, { points[j + 1].X, points[j + 1].Y, points[j + 1].Z }, { points[j + 1].X, points[j + 1].Y, points[j + 1].Z } };
                     double curveLength = CardinalSplineGuassLengendre(0, 1, pointMatrix, tension);
 
-                    int Num02 = (int)Math.Floor(curveLength / deta);
+                    int numOfSteps = (int)Math.Floor(curveLength / deta);
                     int count = 0;
-                    var p = new XYZ[Num02 + 1];
-                    for (int i = 0; i <= Num02; i++)
+                    var p = new XYZ[numOfSteps + 1];
+                    for (int i = 0; i <= numOfSteps; i++)
                     {
-                        double xx = deta * i;
-                        double curveParameter = NewtonIteration_SolveCardinalSplinePoint(0, 1, xx, 0.01, pointMatrix, tension);
+                        double arcLength = deta * i;
+                        double curveParameter = NewtonIteration_SolveCardinalSplinePoint(0, 1, arcLength, 0.01, pointMatrix, tension);
 
                         p[count].X = CalculateAxisCoordinate(points[j - 1].X, points[j].X, points[j + 1].X, points[j + 1].X, tension, curveParameter);
                         p[count].Y = CalculateAxisCoordinate(points[j - 1].Y, points[j].Y, points[j + 1].Y, points[j + 1].Y, tension, curveParameter);
@@ -316,24 +316,24 @@ namespace Garretor.Motion.TrajectoryPlannings
                         tangentDir.Add(tan);
 
                     }
-                    for (int i = num00; i < num00 + count; i++)
+                    for (int i = numEmitted; i < numEmitted + count; i++)
                     {
-                        outp.Add(p[i - num00]);
+                        outp.Add(p[i - numEmitted]);
                     }
-                    num00 += count;
+                    numEmitted += count;
                 }
                 else
                 {
                     double[,] pointMatrix = { { points[j - 1].X, points[j - 1].Y, points[j - 1].Z }, { points[j].X, points[j].Y, points[j].Z }, { points[j + 1].X, points[j + 1].Y, points[j + 1].Z }, { points[j + 2].X, points[j + 2].Y, points[j + 2].Z } };
                     double curveLength = CardinalSplineGuassLengendre(0, 1, pointMatrix, tension);
 
-                    int Num02 = (int)Math.Floor(curveLength / deta);
+                    int numOfSteps = (int)Math.Floor(curveLength / deta);
                     int count = 0;
-                    var p = new XYZ[Num02 + 1];
-                    for (int i = 0; i <= Num02; i++)
+                    var p = new XYZ[numOfSteps + 1];
+                    for (int i = 0; i <= numOfSteps; i++)
                     {
-                        double xx = deta * i;
-                        double curveParameter = NewtonIteration_SolveCardinalSplinePoint(0, 1, xx, 0.01, pointMatrix, tension);
+                        double arcLength = deta * i;
+                        double curveParameter = NewtonIteration_SolveCardinalSplinePoint(0, 1, arcLength, 0.01, pointMatrix, tension);
 
                         p[count].X = CalculateAxisCoordinate(points[j - 1].X, points[j].X, points[j + 1].X, points[j + 2].X, tension, curveParameter);
                         p[count].Y = CalculateAxisCoordinate(points[j - 1].Y, points[j].Y, points[j + 1].Y, points[j + 2].Y, tension, curveParameter);
@@ -347,11 +347,11 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                         tangentDir.Add(tan);
                     }
-                    for (int i = num00; i < num00 + count; i++)
+                    for (int i = numEmitted; i < numEmitted + count; i++)
                     {
-                        outp.Add(p[i - num00]);
+                        outp.Add(p[i - numEmitted]);
                     }
-                    num00 += count;
+                    numEmitted += count;
                 }
             }
 

@@ -62,8 +62,8 @@ namespace Garretor.Motion.TrajectoryPlannings
 
             int[] indexOfTransitionPoint = new int[m];
             GetDVTpara getDVTpara = new GetDVTpara(0, 0, 0.0);
-            DisVelTime[] temparray = new DisVelTime[1];
-            DisVelTime temp = new DisVelTime(0.0, 0.0, 0.0);
+            DisVelTime[] dvt = new DisVelTime[1];
+            DisVelTime pre = new DisVelTime(0.0, 0.0, 0.0);
             List<XYZABC> xYZABCs = new List<XYZABC>();
             for (int k = 1; k < newPoints.Length; k++)
             {
@@ -110,12 +110,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                 double length = CardinalSplineGuassLengendre(0, 1, Ptemp, CardinalTension);
                 // Samples are spaced by arc length input.deta; e.g. length 10.3 with deta 0.5
                 // gives 20 steps plus the start point, 21 samples.
-                int temp1 = (int)Math.Floor(length / input.deta);
+                int steps = (int)Math.Floor(length / input.deta);
 
                 // Orientation comes from the quaternion interpolation between pt_1 and pt; only X,
                 // Y and Z of each sample are then replaced by spline positions.
-                PositionIntplFor5AxisWithQuaternion(pt_1, pt, input.deta_deg, out double L, out XYZABC[] s, temp1 + 1);
-                for (int j = 0; j <= temp1; j++)
+                PositionIntplFor5AxisWithQuaternion(pt_1, pt, input.deta_deg, out double L, out XYZABC[] s, steps + 1);
+                for (int j = 0; j <= steps; j++)
                 {
                     double u = input.deta * j;//弧长对应的点
                     // The spline parameter is not proportional to arc length, so bisection to 1e-6
@@ -153,18 +153,18 @@ namespace Garretor.Motion.TrajectoryPlannings
             getDVTpara.Modify(1, getDVTpara.lengthBetweenPoints.Last());
             // The speed profile is built over the per-step lengths; its last entry gives total
             // distance and time for the output.
-            ErrorCode errorcode = Trapezoidal(ref temparray, temp, input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+            ErrorCode errorcode = Trapezoidal(ref dvt, pre, input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
 
             if (errorcode != ErrorCode.Success)
                 return errorcode;
-            output.length = temparray.Last().dis;
-            output.time = temparray.Last().time;
+            output.length = dvt.Last().dis;
+            output.time = dvt.Last().time;
 
-            CalculateControlPoints(ref input.controlPointsInput, temparray.ToArray(), output.length, output.time);
+            CalculateControlPoints(ref input.controlPointsInput, dvt.ToArray(), output.length, output.time);
 
             errorcode = ConvertToMotionData(input.stationID, xYZABCs, output.motionData, input.baseValue);
             if (errorcode != ErrorCode.Success) return errorcode;
-            FeedratePlanning(temparray.ToArray(), output.motionData, input.velParam.startVel);
+            FeedratePlanning(dvt.ToArray(), output.motionData, input.velParam.startVel);
             output.controlPoints = input.controlPointsInput;
 
             if (!ValueLimit_check(input.stationID, output.motionData)) return ErrorCode.ValuesOutOfLimit;
@@ -260,7 +260,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             double totalRotationAngle = 0;
             double deta_newRotationAngle = input.deta / R;
             GetDVTpara getDVTpara = new GetDVTpara(0, 0, 0.0);
-            DisVelTime[] temparray = new DisVelTime[1];
+            DisVelTime[] dvt = new DisVelTime[1];
             List<XYZABC> xYZABCs = new List<XYZABC>();
             for (int i1 = 1; i1 < m; i1++)
             {
@@ -315,18 +315,18 @@ namespace Garretor.Motion.TrajectoryPlannings
             getDVTpara.lengthBetweenPoints.Add(LengthBetween2Points(xYZABCs1.Last(), xYZABCs1[length_of_xyza - 2], 3));
             getDVTpara.Modify(1, getDVTpara.lengthBetweenPoints[length_of_xyza - getDVTpara.indexOfStart - 1]);
 
-            ErrorCode errorcode = Trapezoidal(ref temparray, new DisVelTime(0.0, 0.0, 0.0), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+            ErrorCode errorcode = Trapezoidal(ref dvt, new DisVelTime(0.0, 0.0, 0.0), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
 
             if (errorcode != ErrorCode.Success)
                 return errorcode;
 
-            output.length = temparray.Last().dis;
-            output.time = temparray.Last().time;
-            CalculateControlPoints(ref input.controlPointsInput, temparray.ToArray(), output.length,output.time);
+            output.length = dvt.Last().dis;
+            output.time = dvt.Last().time;
+            CalculateControlPoints(ref input.controlPointsInput, dvt.ToArray(), output.length,output.time);
             output.controlPoints = input.controlPointsInput;
             errorcode = ConvertToMotionData(input.stationID, xYZABCs1, output.motionData, input.baseValue);
             if (errorcode != ErrorCode.Success) return errorcode;
-            FeedratePlanning(temparray.ToArray(), output.motionData, input.velParam.startVel);
+            FeedratePlanning(dvt.ToArray(), output.motionData, input.velParam.startVel);
 
             if (!ValueLimit_check(input.stationID, output.motionData)) return ErrorCode.ValuesOutOfLimit;
             return ErrorCode.Success;
@@ -351,7 +351,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             }
 
             GetDVTpara getDVTpara = new GetDVTpara(0, 0, 0.0);
-            DisVelTime[] temparray = new DisVelTime[1];
+            DisVelTime[] dvt = new DisVelTime[1];
             List<XYZ> _xyz_points = new List<XYZ>();
             GetCircleFittingCurve(ConvertToXYZ(keyPoints), keyPoints.Length, input.deta, _xyz_points, new List<XYZ>());
             // The last sampled point is dropped because the exact final key point is appended
@@ -375,19 +375,19 @@ namespace Garretor.Motion.TrajectoryPlannings
             int length_of_xyzabcs = xYZABCs.Count;
             getDVTpara.lengthBetweenPoints.Add(LengthBetween2Points(xYZABCs.Last(), xYZABCs[length_of_xyzabcs - 2], 3));
             getDVTpara.Modify(1, getDVTpara.lengthBetweenPoints[length_of_xyzabcs - getDVTpara.indexOfStart - 1]);
-            ErrorCode errorcode = Trapezoidal(ref temparray, new DisVelTime(0.0, 0.0, 0.0), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+            ErrorCode errorcode = Trapezoidal(ref dvt, new DisVelTime(0.0, 0.0, 0.0), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
             if (errorcode != ErrorCode.Success)
                 return errorcode;
 
             // This sum is overwritten on the next line by the profile's distance.
             output.length += getDVTpara.lengthBetweenPoints[length_of_xyzabcs - getDVTpara.indexOfStart - 1];
-            output.length = temparray.Last().dis;
-            output.time = temparray.Last().time;
-            CalculateControlPoints(ref input.controlPointsInput, temparray, output.length, output.time);
+            output.length = dvt.Last().dis;
+            output.time = dvt.Last().time;
+            CalculateControlPoints(ref input.controlPointsInput, dvt, output.length, output.time);
             output.controlPoints = input.controlPointsInput;
             errorcode = ConvertToMotionData(input.stationID, xYZABCs, output.motionData, input.baseValue);
             if (errorcode != ErrorCode.Success) return errorcode;
-            FeedratePlanning(temparray, output.motionData, input.velParam.startVel);
+            FeedratePlanning(dvt, output.motionData, input.velParam.startVel);
 
             if (!ValueLimit_check(input.stationID, output.motionData)) return ErrorCode.ValuesOutOfLimit;
             return ErrorCode.Success;
@@ -405,7 +405,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 keyPoints[i].C %= 360.0;
 
             GetDVTpara getDVTpara = new GetDVTpara(0, 0, 0.0);
-            DisVelTime[] temparray = new DisVelTime[1];
+            DisVelTime[] dvt = new DisVelTime[1];
 
             List<XYZ> helix_points_interpolation1 = new List<XYZ>();
             GetHelixCurve(ConvertToXYZ(keyPoints), input.center.ToXYZ(), keyPoints.Count(), input.deta, helix_points_interpolation1, 0, new List<XYZ>(), input.rotationDirection, input.normal.ToArray());
@@ -434,11 +434,11 @@ namespace Garretor.Motion.TrajectoryPlannings
                 getDVTpara.Modify(1, getDVTpara.lengthBetweenPoints[length_of_xyzabcs - getDVTpara.indexOfStart - 1]);
             }
 
-            ErrorCode errorcode = Trapezoidal(ref temparray, new DisVelTime(), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+            ErrorCode errorcode = Trapezoidal(ref dvt, new DisVelTime(), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
             if (errorcode != ErrorCode.Success)
                 return errorcode;
 
-            foreach (var t in temparray)
+            foreach (var t in dvt)
             {
                 disVelTimes.Add(t);
             }
@@ -463,11 +463,11 @@ namespace Garretor.Motion.TrajectoryPlannings
                 }
                 getDVTpara.Modify(helix_points_interpolation2.Count() - 1 - length_of_xyzabcs, totalLength1);
 
-                errorcode = Trapezoidal(ref temparray, disVelTimes.Last(), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
+                errorcode = Trapezoidal(ref dvt, disVelTimes.Last(), input.velParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
                 if (errorcode != ErrorCode.Success)
                     return errorcode;
 
-                foreach (var t in temparray)
+                foreach (var t in dvt)
                 {
                     disVelTimes.Add(t);
                 }

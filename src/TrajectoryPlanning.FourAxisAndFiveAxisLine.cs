@@ -290,7 +290,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             double temp_normal_cosC_StartAngle = 0;
 
             double StartAngle = ToolLengthAndStartAngle[1] / 180.0 * Math.PI;
-            int flag = 0;
+            int count = 0;
 
             double temp_C1 = 0, temp_C2 = 0;
 
@@ -298,7 +298,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             double k_cn = 0;
             double k_cn1 = 0;
 
-            bool flag1 = true;
+            bool keepDirectSolution = true;
 
             for (int i = 0; i < input.Length; i++)
             {
@@ -312,12 +312,12 @@ namespace Garretor.Motion.TrajectoryPlannings
                     temp_normal = temp_normal.Normalize(2);
                     // The first point keeps the requested start angle as C. Its heading relative
                     // to the tool sets the target projection that every later point must keep.
-                    motionData[flag] = new XYZABC(input[i].X - ToolLength * Math.Cos(StartAngle), input[i].Y - ToolLength * Math.Sin(StartAngle), input[i].Z, 0, 0, ToolLengthAndStartAngle[1], 0);
+                    motionData[count] = new XYZABC(input[i].X - ToolLength * Math.Cos(StartAngle), input[i].Y - ToolLength * Math.Sin(StartAngle), input[i].Z, 0, 0, ToolLengthAndStartAngle[1], 0);
                     if (rotateAxis == Axis.Z)
                         temp_normal_cosC_StartAngle = temp_normal.X * Math.Cos(StartAngle) + temp_normal.Y * Math.Sin(StartAngle) * dir;
                     else
                         temp_normal_cosC_StartAngle = temp_normal.X * Math.Cos(StartAngle) - temp_normal.Y * Math.Sin(StartAngle) * dir;
-                    flag++;
+                    count++;
                     continue;
                 }
 
@@ -341,7 +341,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                     double temp_cosC = temp_normal.X;
                     double temp_sinC = -temp_normal.Y * dir;
                     double temp_objectY = temp_normal_cosC_StartAngle;
-                    double lastPointCAngle = motionData[flag - 1].C / 180.0 * Math.PI;
+                    double lastPointCAngle = motionData[count - 1].C / 180.0 * Math.PI;
                     // This solves cosC*sin(θ) + sinC*cos(θ) = target for θ, through asin(target /
                     // |(cosC, sinC)|) minus the phase atan2. That keeps the tool-to-heading
                     // projection equal to the one at the start.
@@ -355,15 +355,15 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                     XYZABC TempXYZC0 = new XYZABC(input[i].X - ToolLength * Math.Cos(angle), input[i].Y - ToolLength * Math.Sin(angle), input[i].Z, 0, 0, angle / Math.PI * 180, 0);
 
-                    // flag1 true means the direct solution is kept. Only the branch below can
-                    // offer the two mirrored alternatives.
-                    flag1 = true;
+                    // keepDirectSolution true means the direct solution is kept. Only the branch
+                    // below can offer the two mirrored alternatives.
+                    keepDirectSolution = true;
                     //temp_normal 该点的刀轴方向 lastPointCAngle 前面一个点的C轴坐标
                     temp_normal = new XYZ(temp_normal.X * Math.Cos(angle) - temp_normal.Y * Math.Sin(angle), temp_normal.X * Math.Sin(angle) + temp_normal.Y * Math.Cos(angle), 0);
                     //叉乘判断同号异号 判断转向
-                    if ((VectorCross(motionData[flag - 1].ToArrayXYZ(), temp_normal.ToArray(), 3)[2] * VectorCross(TempXYZC0.ToArrayXYZ(), temp_normal.ToArray(), 3)[2]) > 0 || Math.Abs(lastPointCAngle - angle) > Math.Acos(temp_objectY))
+                    if ((VectorCross(motionData[count - 1].ToArrayXYZ(), temp_normal.ToArray(), 3)[2] * VectorCross(TempXYZC0.ToArrayXYZ(), temp_normal.ToArray(), 3)[2]) > 0 || Math.Abs(lastPointCAngle - angle) > Math.Acos(temp_objectY))
                     {
-                        flag1 = false;
+                        keepDirectSolution = false;
                         // These are the alternatives at ±2·acos(target) from the direct solution.
                         // Both are wrapped into [0, 2π] the same way.
                         temp_C1 = angle + 2 * Math.Acos(temp_objectY);
@@ -390,32 +390,32 @@ namespace Garretor.Motion.TrajectoryPlannings
                     k_cn = Math.Cos(lastPointCAngle) * Math.Cos(temp_C1) + Math.Sin(lastPointCAngle) * Math.Sin(temp_C1);
                     k_cn1 = Math.Cos(lastPointCAngle) * Math.Cos(temp_C2) + Math.Sin(lastPointCAngle) * Math.Sin(temp_C2);
 
-                    // When no alternatives were generated, flag1 forces the direct solution even
-                    // if stale temp_C1 and temp_C2 values from an earlier point would score
-                    // higher.
+                    // When no alternatives were generated, keepDirectSolution forces the direct
+                    // solution even if stale temp_C1 and temp_C2 values from an earlier point
+                    // would score higher.
                     if (((k_cc >= k_cn) && (k_cc >= k_cn1)) ||
-                        flag1 == true)//与上一次欧拉角相比点积之和最大选择该方案
+                        keepDirectSolution == true)//与上一次欧拉角相比点积之和最大选择该方案
                     {
-                        motionData[flag] = TempXYZC0;
+                        motionData[count] = TempXYZC0;
                     }
                     else if ((k_cn >= k_cc) && (k_cn >= k_cn1))
                     {
-                        motionData[flag] = TempXYZC;
+                        motionData[count] = TempXYZC;
                     }
                     else if ((k_cn1 >= k_cn) && (k_cn1 >= k_cc))
                     {
-                        motionData[flag] = TempXYZC1;
+                        motionData[count] = TempXYZC1;
                     }
-                    flag++;
+                    count++;
                 }
                 else
                 {
-                    flag1 = true;
+                    keepDirectSolution = true;
 
                     double temp_cosC = temp_normal.X;
                     double temp_sinC = temp_normal.Y * dir;
                     double temp_objectY = temp_normal_cosC_StartAngle;
-                    double lastPointCAngle = motionData[flag - 1].C / 180.0 * Math.PI;
+                    double lastPointCAngle = motionData[count - 1].C / 180.0 * Math.PI;
                     double angle = Math.Asin(temp_objectY / Math.Sqrt(Math.Pow(temp_cosC, 2) + Math.Pow(temp_sinC, 2))) - Math.Atan2(temp_cosC, temp_sinC);
 
                     if (angle < 0)
@@ -426,9 +426,9 @@ namespace Garretor.Motion.TrajectoryPlannings
                     XYZABC TempXYZC0 = new XYZABC(input[i].X - ToolLength * Math.Cos(angle), input[i].Y - ToolLength * Math.Sin(angle), input[i].Z, 0, 0, angle / Math.PI * 180, 0);
 
                     //叉乘判断同号异号 判断转向
-                    if ((VectorCross(motionData[flag - 1].ToArrayXYZ(), temp_normal.ToArray(), 3)[2] * VectorCross(TempXYZC0.ToArrayXYZ(), temp_normal.ToArray(), 3)[2]) < 0 || Math.Abs(lastPointCAngle - angle) > Math.Acos(temp_objectY))//异号
+                    if ((VectorCross(motionData[count - 1].ToArrayXYZ(), temp_normal.ToArray(), 3)[2] * VectorCross(TempXYZC0.ToArrayXYZ(), temp_normal.ToArray(), 3)[2]) < 0 || Math.Abs(lastPointCAngle - angle) > Math.Acos(temp_objectY))//异号
                     {
-                        flag1 = false;
+                        keepDirectSolution = false;
                         temp_C1 = angle + 2 * Math.Acos(temp_objectY);
                         temp_C2 = angle - 2 * Math.Acos(temp_objectY);
                         if (temp_C1 < 0)
@@ -450,19 +450,19 @@ namespace Garretor.Motion.TrajectoryPlannings
                     k_cn1 = Math.Cos(lastPointCAngle) * Math.Cos(temp_C2) + Math.Sin(lastPointCAngle) * Math.Sin(temp_C2);
 
                     if (((k_cc >= k_cn) && (k_cc >= k_cn1)) ||
-                        flag1 == true)//与上一次欧拉角相比点积之和最大选择该方案
+                        keepDirectSolution == true)//与上一次欧拉角相比点积之和最大选择该方案
                     {
-                        motionData[flag] = TempXYZC0;
+                        motionData[count] = TempXYZC0;
                     }
                     else if ((k_cn >= k_cc) && (k_cn >= k_cn1))
                     {
-                        motionData[flag] = TempXYZC;
+                        motionData[count] = TempXYZC;
                     }
                     else if ((k_cn1 >= k_cn) && (k_cn1 >= k_cc))
                     {
-                        motionData[flag] = TempXYZC1;
+                        motionData[count] = TempXYZC1;
                     }
-                    flag++;
+                    count++;
                 }
             }
 

@@ -225,15 +225,15 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                 for (int i = 0; i <= num - 1; i++)
                 {
-                    double ARCLengthToTheta_d;
+                    double arcLength;
                     // The target arc length is measured from the spiral origin, so the length up
                     // to Sa is added before solving for the parameter.
-                    ARCLengthToTheta_d = delta * i + GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, Sa);
+                    arcLength = delta * i + GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, Sa);
 
                     Func<double, double, double, double> diff2ThetaFunc = GetLengthOfArchimedesHelix;
                     // Solves by bisection in [Sa, Sb] for the parameter whose cumulative helix
                     // length matches the target, and shifts it so theta starts at 0.
-                    double theta = DichotomySolveHelix(Sa, Sb, ARCLengthToTheta_d,
+                    double theta = DichotomySolveHelix(Sa, Sb, arcLength,
                         1e-5, radialPerTurn, risePerTurn, diff2ThetaFunc) - Sa;
 
                     vConstZ[0] = (Ra + a * theta) * Math.Cos(theta);

@@ -714,44 +714,44 @@ namespace Garretor.Motion.TrajectoryPlannings
 
             #region Velocity
 
-            GetDVTpara _Temp1 = new GetDVTpara(0, 0, 0.0);
+            GetDVTpara getDVTpara = new GetDVTpara(0, 0, 0.0);
             double lengthTemp = 0;
             int count_temp = outputMotionData.Count();
             // Each gap between points is recorded, and their sum is the total path length passed
             // to the speed profile.
             for (int i = 1; i < count_temp; i++)
             {
-                _Temp1.lengthBetweenPoints.Add(LengthBetween2Points(outputMotionData[i], outputMotionData[i - 1]));
+                getDVTpara.lengthBetweenPoints.Add(LengthBetween2Points(outputMotionData[i], outputMotionData[i - 1]));
                 lengthTemp += LengthBetween2Points(outputMotionData[i], outputMotionData[i - 1]);
             }
-            _Temp1.Modify(count_temp, lengthTemp);
+            getDVTpara.Modify(count_temp, lengthTemp);
 
-            DisVelTime[] _Temp = new DisVelTime[1];
-            ErrorCode returnVal = Trapezoidal(ref _Temp, default, input.velParam, _Temp1.lengthBetweenPoints, lengthTemp, count_temp);
+            DisVelTime[] dvt = new DisVelTime[1];
+            ErrorCode returnVal = Trapezoidal(ref dvt, default, input.velParam, getDVTpara.lengthBetweenPoints, lengthTemp, count_temp);
             if (ErrorCode.Success != returnVal)
                 return returnVal;
             output.length = lengthTemp;
             // The total time is the time of the last point in the profile.
-            output.time = _Temp[count_temp - 1].time;
+            output.time = dvt[count_temp - 1].time;
             if (input.controlPointsInput.Count() >= 1)
-                CalculateControlPoints(ref input.controlPointsInput, _Temp, output.length, output.time);
+                CalculateControlPoints(ref input.controlPointsInput, dvt, output.length, output.time);
             output.controlPoints = input.controlPointsInput;
             if (type == MachineType._3Axis)
             {
                 for (int i = 0; i < count_temp; i++)
-                    output.motionData.Add(new XYZABC(outputMotionData[i].X, outputMotionData[i].Y, outputMotionData[i].Z, 0.0, 0.0, 0.0, _Temp[i].vel));
+                    output.motionData.Add(new XYZABC(outputMotionData[i].X, outputMotionData[i].Y, outputMotionData[i].Z, 0.0, 0.0, 0.0, dvt[i].vel));
             }
             else if (type == MachineType._4Axis)
             {
                 Dir = input.rotationDirection;
                 var motionData_C = ConvertToXYZC(outputMotionData.ToArray(), input.ToolLengthAndStartAngle,
                     outputMotionDataVel, input.RotateAxisConnectWith);
-                output.motionData = FeedratePlanning4Axis(_Temp, count_temp, motionData_C, input.velParam.startVel);
+                output.motionData = FeedratePlanning4Axis(dvt, count_temp, motionData_C, input.velParam.startVel);
             }
             else if (type == MachineType._3AxisRotate)
             {
                 for (int i = 0; i < count_temp; i++)
-                    output.motionData.Add(new XYZABC(outputMotionData[i].X, outputMotionData[i].Y, outputMotionData[i].Z, 0.0, 0.0, 0.0, _Temp[i].vel));
+                    output.motionData.Add(new XYZABC(outputMotionData[i].X, outputMotionData[i].Y, outputMotionData[i].Z, 0.0, 0.0, 0.0, dvt[i].vel));
                 // Polar machines were converted to Cartesian for interpolation and are converted
                 // back to polar here.
                 output.motionData = ConvertToPolar(output.motionData);
@@ -775,8 +775,8 @@ namespace Garretor.Motion.TrajectoryPlannings
         /// <param name="output">連續性軌跡輸出資料</param>
         public static ErrorCode PositionIntpl(InputParam input, ref OutputParam output)
         {
-            DisVelTime[] _Temp = new DisVelTime[1];
-            GetDVTpara _Temp1 = new GetDVTpara(0, 0, 0.0);
+            DisVelTime[] dvt = new DisVelTime[1];
+            GetDVTpara getDVTpara = new GetDVTpara(0, 0, 0.0);
             List<XYZABC> motionData = new List<XYZABC>();
             for (int j = 0; j < input.keyPoints.Count - 1; j++)
             {
@@ -804,21 +804,21 @@ namespace Garretor.Motion.TrajectoryPlannings
                     // as 0.
                     motionData.Add(origin + new XYZABC(0.0, 0.0, 0.0, 0.0, eulerAngle[1], eulerAngle[0], 0.0) / Math.PI * 180.0);
                     if (q1 != quaternion)
-                        _Temp1.lengthBetweenPoints.Add((Math.Acos(Quaternion.DotProduct(q1, quaternion))) * 180 / Math.PI);
+                        getDVTpara.lengthBetweenPoints.Add((Math.Acos(Quaternion.DotProduct(q1, quaternion))) * 180 / Math.PI);
                     q1 = quaternion;
                 }
-                _Temp1.Modify(slerp.Count, theta);
+                getDVTpara.Modify(slerp.Count, theta);
             }
-            ErrorCode returnVal = Trapezoidal(ref _Temp, default, input.angVelParam, _Temp1.lengthBetweenPoints, _Temp1.length, _Temp1.indexOfEnd - _Temp1.indexOfStart);
+            ErrorCode returnVal = Trapezoidal(ref dvt, default, input.angVelParam, getDVTpara.lengthBetweenPoints, getDVTpara.length, getDVTpara.indexOfEnd - getDVTpara.indexOfStart);
             if (returnVal != ErrorCode.Success)
                 return returnVal;
-            CalculateControlPoints(ref input.controlPointsInput, _Temp, 0, _Temp.Last().time);
+            CalculateControlPoints(ref input.controlPointsInput, dvt, 0, dvt.Last().time);
             output.controlPoints = input.controlPointsInput;
             returnVal = ConvertToMotionData(input.stationID, motionData, output.motionData, input.baseValue);
             if (returnVal != ErrorCode.Success)
                 return returnVal;
-            FeedratePlanning(_Temp, output.motionData, input.angVelParam.startVel);
-            output.time = _Temp.Last().time;
+            FeedratePlanning(dvt, output.motionData, input.angVelParam.startVel);
+            output.time = dvt.Last().time;
             // Length is reported as 0 because the position does not move.
             output.length = 0.0;
             return ErrorCode.Success;
