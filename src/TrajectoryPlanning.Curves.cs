@@ -519,8 +519,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // u is the target absolute length along the spiral. Bisection with tolerance 1e-5
                 // finds its parameter, and t0 is then subtracted to get the angle from the start.
                 double u = delta * i + GetLengthOfArchimedesHelix(p, d, t0);
-                Func<double, double, double, double> getLengthOfArchimedesHelix = new Func<double, double, double, double>(GetLengthOfArchimedesHelix);
-                double t = DichotomySolveHelix(t0, t1, u, 0.00001, p, d, getLengthOfArchimedesHelix) - t0;
+                double t = DichotomySolveHelix(t0, t1, u, 0.00001, p, d, GetLengthOfArchimedesHelix) - t0;
                 tmpPoint1[0] = (r0 + r1 * t) * Math.Cos(t);
                 tmpPoint1[1] = (r0 + r1 * t) * Math.Sin(t);
                 tmpPoint1[2] = h * t;

@@ -114,7 +114,7 @@ namespace Garretor.Motion.TrajectoryPlannings
 
                 // Orientation comes from the quaternion interpolation between pt_1 and pt; only X,
                 // Y and Z of each sample are then replaced by spline positions.
-                PositionIntplFor5AxisWithQuaternion(pt_1, pt, input.deta_deg, out double L, out XYZABC[] s, steps + 1);
+                PositionIntplFor5AxisWithQuaternion(pt_1, pt, input.deta_deg, out _, out XYZABC[] s, steps + 1);
                 for (int j = 0; j <= steps; j++)
                 {
                     double u = input.deta * j;//弧长对应的点
@@ -160,11 +160,11 @@ namespace Garretor.Motion.TrajectoryPlannings
             output.length = dvt.Last().dis;
             output.time = dvt.Last().time;
 
-            CalculateControlPoints(ref input.controlPointsInput, dvt.ToArray(), output.length, output.time);
+            CalculateControlPoints(ref input.controlPointsInput, dvt, output.length, output.time);
 
             errorcode = ConvertToMotionData(input.stationID, xYZABCs, output.motionData, input.baseValue);
             if (errorcode != ErrorCode.Success) return errorcode;
-            FeedratePlanning(dvt.ToArray(), output.motionData, input.velParam.startVel);
+            FeedratePlanning(dvt, output.motionData, input.velParam.startVel);
             output.controlPoints = input.controlPointsInput;
 
             if (!ValueLimit_check(input.stationID, output.motionData)) return ErrorCode.ValuesOutOfLimit;
@@ -322,11 +322,11 @@ namespace Garretor.Motion.TrajectoryPlannings
 
             output.length = dvt.Last().dis;
             output.time = dvt.Last().time;
-            CalculateControlPoints(ref input.controlPointsInput, dvt.ToArray(), output.length,output.time);
+            CalculateControlPoints(ref input.controlPointsInput, dvt, output.length,output.time);
             output.controlPoints = input.controlPointsInput;
             errorcode = ConvertToMotionData(input.stationID, xYZABCs1, output.motionData, input.baseValue);
             if (errorcode != ErrorCode.Success) return errorcode;
-            FeedratePlanning(dvt.ToArray(), output.motionData, input.velParam.startVel);
+            FeedratePlanning(dvt, output.motionData, input.velParam.startVel);
 
             if (!ValueLimit_check(input.stationID, output.motionData)) return ErrorCode.ValuesOutOfLimit;
             return ErrorCode.Success;

@@ -180,12 +180,11 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // The target arc length is measured from the helix origin, so the length already
                 // present at thetaStart is added.
                 var arc_length2 = input.deta * i + GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, thetaStart);
-                Func<double, double, double, double> fun_length = GetLengthOfArchimedesHelix;
 
                 // Bisection within [thetaStart, thetaEnd] to a tolerance of 1e-5. Subtracting
                 // thetaStart gives the angle swept from the start point.
                 sweptAngle = DichotomySolveHelix(thetaStart, thetaEnd, arc_length2, 0.00001,
-                                                radialPerTurn, risePerTurn, fun_length) - thetaStart;
+                                                radialPerTurn, risePerTurn, GetLengthOfArchimedesHelix) - thetaStart;
 
                 // The point is built in the local frame, then rotated by the frame matrix and
                 // shifted by the center.
@@ -326,7 +325,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // The bound is inclusive, giving calcu_point_num + 1 circle points.
                 for (var i = positionCount; i <= positionCount + calcu_point_num; i++)
                 {
-                    var thetaL = (double)(i - positionCount) * input.deta / rPositionEnd;
+                    var thetaL = (i - positionCount) * input.deta / rPositionEnd;
                     newPos = (rPositionEnd * Math.Cos(thetaL)) * offset_positionEnd +
                              (rPositionEnd * Math.Sin(thetaL)) * positionOfOrigin;
 

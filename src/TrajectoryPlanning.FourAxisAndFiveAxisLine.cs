@@ -554,14 +554,13 @@ namespace Garretor.Motion.TrajectoryPlannings
             // those steps cover. The 0.3 remainder becomes the final segment added after the loop.
             // A dist shorter than deta still takes one step, the start point, and no travel.
             int numOfInterpPoints = Math.Max((int)Math.Floor(dist / input.deta), 1);
-            XYZABC surPoint = dist < input.deta ? new XYZABC() : (double)numOfInterpPoints * input.deta * ((endPoint - startPoint) / dist);
+            XYZABC surPoint = dist < input.deta ? new XYZABC() : numOfInterpPoints * input.deta * ((endPoint - startPoint) / dist);
             GetDVTpara TempDVT = new GetDVTpara(0, 0, 0);
             DisVelTime DVT = new DisVelTime();
             DisVelTime[] TotalDVT = new DisVelTime[1];
             List<XYZABC> tool5AxisPoint = new List<XYZABC>();
             XYZABC[] motionData;
-            double TempTangentDir1;
-            PositionIntplFor5AxisWithQuaternion(keyPoints[0], keyPoints[keyPointsNum - 1], input.deta_deg, out TempTangentDir1, out motionData, numOfInterpPoints);
+            PositionIntplFor5AxisWithQuaternion(keyPoints[0], keyPoints[keyPointsNum - 1], input.deta_deg, out _, out motionData, numOfInterpPoints);
             for (int i = 0; i <= (motionData.Length - 1); i++)
                 tool5AxisPoint.Add(motionData[i] + startPoint + ((1 / (double)numOfInterpPoints) * i * surPoint));
             for (int i = 0; i < motionData.Length; i++)		//修改对应区间之间的长度为 input.deta
@@ -592,7 +591,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             output.time = TotalDVT.Last().time;
 
             //convert controlPoints' velocity to feed value
-            CalculateControlPoints(ref input.controlPointsInput, TotalDVT.ToArray(), output.length, output.time);
+            CalculateControlPoints(ref input.controlPointsInput, TotalDVT, output.length, output.time);
 
             // Control points are rescaled from the profile totals before the motion data is built,
             // so output.length and output.time must already be set.
@@ -600,7 +599,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             if (errorCode != ErrorCode.Success)
                 return errorCode;
 
-            FeedratePlanning(TotalDVT.ToArray(), output.motionData, input.velParam.startVel);
+            FeedratePlanning(TotalDVT, output.motionData, input.velParam.startVel);
 
             output.controlPoints = input.controlPointsInput;
 

@@ -40,7 +40,6 @@ namespace Garretor.Motion.TrajectoryPlannings
             {
                 vPlaneCenter[2] = vA[2];
                 double alpha = (vA - vPlaneCenter).Norm(2);
-                double beta = (vA - vPlaneCenter).Norm(2);
 
                 Vector<double> vConstZ = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
                 Vector<double> vPolarAxis = (vA - vPlaneCenter).Normalize(2);
@@ -230,11 +229,10 @@ namespace Garretor.Motion.TrajectoryPlannings
                     // to Sa is added before solving for the parameter.
                     arcLength = delta * i + GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, Sa);
 
-                    Func<double, double, double, double> diff2ThetaFunc = GetLengthOfArchimedesHelix;
                     // Solves by bisection in [Sa, Sb] for the parameter whose cumulative helix
                     // length matches the target, and shifts it so theta starts at 0.
                     double theta = DichotomySolveHelix(Sa, Sb, arcLength,
-                        1e-5, radialPerTurn, risePerTurn, diff2ThetaFunc) - Sa;
+                        1e-5, radialPerTurn, risePerTurn, GetLengthOfArchimedesHelix) - Sa;
 
                     vConstZ[0] = (Ra + a * theta) * Math.Cos(theta);
                     vConstZ[1] = (Ra + a * theta) * Math.Sin(theta);
@@ -340,7 +338,6 @@ namespace Garretor.Motion.TrajectoryPlannings
         private static List<XYZABC> PolarToCart(List<XYZABC> input)
         {
             List<XYZABC> result = new List<XYZABC>();
-            int counter = 0;
 
             foreach (var item in input)
             {
@@ -348,7 +345,6 @@ namespace Garretor.Motion.TrajectoryPlannings
                 // degrees. A and B are zeroed.
                 result.Add(new XYZABC(item.X * Math.Cos(item.C * Math.PI / 180),
                     item.X * Math.Sin(item.C * Math.PI / 180), item.Z, 0, 0, 0, item.velocityOf_5Axis));
-                counter++;
             }
 
             return result;
@@ -422,17 +418,15 @@ namespace Garretor.Motion.TrajectoryPlannings
             num++;
 
             double curTheta = 0, curLength = 0;
-            double[] arg = new double[3];
 
             for (int i = 1; i <= num - 1; i++)
             {
                 curLength = i * deta;
 
-                Func<double, double, double> diff2ThetaFunc = LengthOfEvolvent;
                 // Bisection finds the involute parameter whose arc length equals the current
                 // target length.
                 curTheta = DichotomySolveEvolvent(0, end, curLength,
-                    1e-5, radius, diff2ThetaFunc);
+                    1e-5, radius, LengthOfEvolvent);
 
                 // Involute of a circle with base radius "radius": r(cosθ + θ sinθ, sinθ − θ cosθ).
                 constThreed[0] = radius * (Math.Cos(curTheta) + curTheta * Math.Sin(curTheta));

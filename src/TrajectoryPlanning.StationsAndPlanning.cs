@@ -420,8 +420,7 @@ namespace Garretor.Motion.TrajectoryPlannings
             // The tool direction uses B as the tilt and C shifted by 270°, taken modulo 360. The
             // point moves by length along that direction.
             var dir = PosAng2PosDir(new double[] { startp.B, (startp.C + 270) % 360 });
-            var temp = startp + dir * length;
-            return temp;
+            return startp + dir * length;
         }
 
         /// <summary>

@@ -260,9 +260,8 @@ namespace Garretor.Motion.TrajectoryPlannings
             matrixAPrim = matrixAInv.Inverse();
             double[] bc = SolveAxis5BC(matrixAPrim, Lcoef28, posAng.B, posAng.C);
             double[] xyz = SolveAxis5XYZ(matrixAPrim, bc[0], bc[1], Lcoef28);
-            double c1 = bc[0];
             // The returned pose has A fixed to 0. B comes from bc[0] and C from bc[1].
-            Axis5 = new XYZABC(xyz[0], xyz[1], xyz[2], 0, c1, bc[1], 0);    //求出AC与图纸中定义相反的原因
+            Axis5 = new XYZABC(xyz[0], xyz[1], xyz[2], 0, bc[0], bc[1], 0);    //求出AC与图纸中定义相反的原因
         }
 
         /// <summary>
