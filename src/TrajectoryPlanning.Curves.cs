@@ -419,9 +419,9 @@ namespace Garretor.Motion.TrajectoryPlannings
             z = VectorBuilder.Dense(3);
             // When the start sits on the centre, the helix grows from radius 0. Its per-radian
             // growth r1 and rise h come from the end offset divided by the total turn angle.
-            startOnCenter = (Math.Abs(startPoint[0] - center[0]) <= 1e-6)
-                      && (Math.Abs(startPoint[1] - center[1]) <= 1e-6)
-                      && (Math.Abs(startPoint[2] - center[2]) <= 1e-6);
+            startOnCenter = (Math.Abs(startPoint[0] - center[0]) <= MathHelper.epsilon)
+                      && (Math.Abs(startPoint[1] - center[1]) <= MathHelper.epsilon)
+                      && (Math.Abs(startPoint[2] - center[2]) <= MathHelper.epsilon);
             //此处处理了螺旋渐开线的两个种类，当中心点与起点相同时，此渐开线有简便算法处理
             if (startOnCenter)
             {

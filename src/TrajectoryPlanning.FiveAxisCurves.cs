@@ -103,9 +103,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                         { pPoints[num+1].X,pPoints[num+1].Y,pPoints[num+1].Z },
                         { pPoints[num+2].X,pPoints[num+2].Y,pPoints[num+2].Z } };
                 }
-                // A tension of 0.5 is the Catmull-Rom case of the cardinal spline, and the axis
-                // calls below pass the same 0.5 as a literal, so changing one without the other
-                // puts positions off the measured arc length.
+                // A tension of 0.5 is the Catmull-Rom case of the cardinal spline. The arc length
+                // and the axis calls below take the same tension.
                 double CardinalTension = 0.5;//可调相应速度参数
                 double length = CardinalSplineGuassLengendre(0, 1, Ptemp, CardinalTension);
                 // Samples are spaced by arc length input.deta; e.g. length 10.3 with deta 0.5
@@ -121,9 +120,9 @@ namespace Garretor.Motion.TrajectoryPlannings
                     // The spline parameter is not proportional to arc length, so bisection to 1e-6
                     // finds the parameter whose arc length is u.
                     double u_1 = DichotomySolveSpline(0, 1, u, 1e-6, Ptemp, CardinalTension);
-                    double X = CalculateAxisCoordinate(Ptemp[0, 0], Ptemp[1, 0], Ptemp[2, 0], Ptemp[3, 0], 0.5, u_1);
-                    double Y = CalculateAxisCoordinate(Ptemp[0, 1], Ptemp[1, 1], Ptemp[2, 1], Ptemp[3, 1], 0.5, u_1);
-                    double Z = CalculateAxisCoordinate(Ptemp[0, 2], Ptemp[1, 2], Ptemp[2, 2], Ptemp[3, 2], 0.5, u_1);
+                    double X = CalculateAxisCoordinate(Ptemp[0, 0], Ptemp[1, 0], Ptemp[2, 0], Ptemp[3, 0], CardinalTension, u_1);
+                    double Y = CalculateAxisCoordinate(Ptemp[0, 1], Ptemp[1, 1], Ptemp[2, 1], Ptemp[3, 1], CardinalTension, u_1);
+                    double Z = CalculateAxisCoordinate(Ptemp[0, 2], Ptemp[1, 2], Ptemp[2, 2], Ptemp[3, 2], CardinalTension, u_1);
                     s[j].X = X; s[j].Y = Y; s[j].Z = Z;
                     xYZABCs.Add(s[j]);
                 }

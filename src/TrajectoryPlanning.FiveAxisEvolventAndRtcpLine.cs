@@ -39,10 +39,10 @@ namespace Garretor.Motion.TrajectoryPlannings
 
             bool startOnCenter = false;
             // The start counts as lying on the center only when X, Y and Z each differ by at most
-            // 1e-6.
-            if (Math.Abs(positionStart[0] - center[0]) <= 0.000001 &&
-                 Math.Abs(positionStart[1] - center[1]) <= 0.000001 &&
-                  Math.Abs(positionStart[2] - center[2]) <= 0.000001)
+            // MathHelper.epsilon.
+            if (Math.Abs(positionStart[0] - center[0]) <= MathHelper.epsilon &&
+                 Math.Abs(positionStart[1] - center[1]) <= MathHelper.epsilon &&
+                  Math.Abs(positionStart[2] - center[2]) <= MathHelper.epsilon)
                 startOnCenter = true;
 
             #endregion

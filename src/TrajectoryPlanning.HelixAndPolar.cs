@@ -123,7 +123,7 @@ namespace Garretor.Motion.TrajectoryPlannings
                         Math.Pow(Vb2O[1], 2)));
                     if (Vb2O[1] < 0)
                     {
-                        alpha = 2 * Math.PI - alpha;
+                        alpha = PI2 - alpha;
                     }
 
                     v1 = VectorBuilder.DenseOfArray(new double[3] { Math.Cos(alpha), Math.Sin(alpha), 0 });
@@ -132,8 +132,8 @@ namespace Garretor.Motion.TrajectoryPlannings
                         v2 *= -1;
                     v3 = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
 
-                    radialPerTurn = a * 2 * Math.PI;
-                    risePerTurn = dz * 2 * Math.PI;
+                    radialPerTurn = a * PI2;
+                    risePerTurn = dz * PI2;
                     Sa = 0;
                     Sb = PI2;
                     Lb = GetLengthOfArchimedesHelix(radialPerTurn, risePerTurn, PI2);
