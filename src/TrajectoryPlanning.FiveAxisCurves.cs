@@ -222,28 +222,28 @@ namespace Garretor.Motion.TrajectoryPlannings
             if (X12.Norm(2) == 0) 
                 return ErrorCode.ParameterSettingsInvalid;
 
-            Vector<double> temp1 = X2 - X1;
-            Vector<double> temp2 = X3 - X2;
-            Vector<double> temp3 = X3 - X1;
-            Vector<double> temp4 = VectorCross(temp1, temp2, 3);
-            if (temp4.Norm(2) == 0) 
+            Vector<double> vector12 = X2 - X1;
+            Vector<double> vector23 = X3 - X2;
+            Vector<double> vector13 = X3 - X1;
+            Vector<double> normal = VectorCross(vector12, vector23, 3);
+            if (normal.Norm(2) == 0) 
                 return StraightTrajectoryOf5Axis(input, ref output);
             Vector<double> o;
             // A cross norm equal to the product of the side norms means a right angle at that
             // vertex, so the centre is the midpoint of the opposite side (Thales); this avoids
             // inverting the matrix for that case.
-            if (temp4.Norm(2) == temp1.Norm(2) * temp2.Norm(2))
+            if (normal.Norm(2) == vector12.Norm(2) * vector23.Norm(2))
                 o = (X1 + X3) / 2;
-            else if (VectorCross(temp1, temp3, 3).Norm(2) == temp1.Norm(2) * temp3.Norm(2))
+            else if (VectorCross(vector12, vector13, 3).Norm(2) == vector12.Norm(2) * vector13.Norm(2))
                 o = (X2 + X3) / 2;
-            else if (VectorCross(temp2, temp3, 3).Norm(2) == temp2.Norm(2) * temp3.Norm(2))
+            else if (VectorCross(vector23, vector13, 3).Norm(2) == vector23.Norm(2) * vector13.Norm(2))
                 o = (X1 + X2) / 2;
             else
             {
                 // Otherwise the centre solves three plane equations: the circle's plane and the
                 // two perpendicular bisector planes of X1X2 and X2X3.
-                var m1 = MatrixBuilder.DenseOfRowVectors(new Vector<double>[] { temp4, temp1, temp2 });
-                var m2 = VectorBuilder.Dense(new double[] { temp4 * X1, temp1 * (X1 + X2) / 2, temp2 * (X2 + X3) / 2 });
+                var m1 = MatrixBuilder.DenseOfRowVectors(new Vector<double>[] { normal, vector12, vector23 });
+                var m2 = VectorBuilder.Dense(new double[] { normal * X1, vector12 * (X1 + X2) / 2, vector23 * (X2 + X3) / 2 });
                 o = m1.Inverse() * m2;
             }
             double R = (X1 - o).Norm(2);//半径
